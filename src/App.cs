@@ -1,0 +1,28 @@
+using System;
+using System.Windows;
+using System.Windows.Threading;
+using LanguageResources;
+using TormeNia.Main;
+
+namespace TormeNia.Main
+{
+    public class App : System.Windows.Application
+    {
+        private App()
+        {
+            // Registered in the constructor so errors on the UI dispatcher thread are caught from
+            // startup.
+            this.Dispatcher.UnhandledException +=
+            new DispatcherUnhandledExceptionEventHandler(OnDispatcherUnhandledException);
+        }
+
+        private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            MyErrorReportPage errorReport = new MyErrorReportPage();
+            errorReport.Show(e.Exception);
+            // Marking the exception handled keeps the application running after the error report
+            // is shown.
+            e.Handled = true;
+        }
+    }
+}

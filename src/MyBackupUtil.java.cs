@@ -1,0 +1,9 @@
+namespace TormeNia.Main
+{
+/// <summary>
+/// Has no members.
+/// </summary>
+internal class MyBackupUtil
+{
+}
+}
