@@ -8,6 +8,13 @@ namespace TormeNia.Main
 {
     public class App : System.Windows.Application
     {
+        [STAThread]
+        static void Main()
+        {
+            App app = new App();
+            app.Run(new TormeNiaMain());
+        }
+
         private App()
         {
             // Registered in the constructor so errors on the UI dispatcher thread are caught from

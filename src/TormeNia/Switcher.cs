@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TormeNia
+namespace TormeNia.Main
 {
     using LanguageResources;
     using Technewlogic.WpfDialogManagement;
@@ -14,7 +14,7 @@ namespace TormeNia
     /// Keeps a stack of shown pages for the main window and steps through it. Each entry is one
     /// navigation, so the same page can appear more than once.
     /// </summary>
-    public static class Switcher
+    public static class MyPageSwitcher
     {
         /// <summary>
         /// Must be set before any navigation, because every method here navigates through it.
@@ -34,6 +34,8 @@ namespace TormeNia
             SEARCH_PAGE,
             OTHER
         };
+
+        public const int MAIN_PAGE = (int)UserPages.MAIN_PAGE;
 
         /// <summary>
         /// A megjelenitett UserControl-ok listaja. (Minden megjelenes, UserControl navigalasa 1 elemmel no a listaban)
