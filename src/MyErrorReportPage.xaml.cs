@@ -1,5 +1,4 @@
 using TormeNia;
-using MySundries;
 using System;
 using System.Collections.Specialized;
 using System.Diagnostics;
@@ -168,7 +167,7 @@ namespace TormeNia.Main
 
                 };
 
-                Thread.CurrentThread.CurrentUICulture = TormeNiaMain.cultureInfo;
+                System.Threading.Thread.CurrentThread.CurrentUICulture = TormeNiaMain.cultureInfo;
                 MyProgressDialog myBackGroundWorker = new MyProgressDialog(false, job, callback, null);
                 myBackGroundWorker.showDialog(LanguageResources.Resources.Send);
 
@@ -178,6 +177,12 @@ namespace TormeNia.Main
             // Message.Text.
             Message.Text = GenerateErrorMessage(exception);
             dialog.Show();
+        }
+
+        public void Show(string message, Exception exception)
+        {
+            Show(exception);
+            Message.Text = message + "\r\n" + Message.Text;
         }
 
         /// <summary>

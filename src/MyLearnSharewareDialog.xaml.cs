@@ -178,10 +178,10 @@ public void loadBuy()
 		public void loadBuy2()
 		{
 
-			MyLayoutBuy layoutBuy = new MyLayoutBuy();
-			layoutBuy.Title.Content = LanguageResources.Resources.Purchasing_information;
+			MyPayDialog layoutBuy = new MyPayDialog();
+			layoutBuy.PayTextView.Content = LanguageResources.Resources.Purchasing_information;
 			
-			layoutBuy.BuyItems.Children.Clear();
+			layoutBuy.BuyLayout.Children.Clear();
 
 			MyDownloadSite downloadSite = MyDownloadSite.getDownloadSiteForModuleCode("");
 			for (int i = 0; i < downloadSite.downloadedPriceV.Count; i++)
@@ -299,7 +299,7 @@ public void loadBuy()
 						Grid.SetColumn(item_0.BuyB2TextView, col);
 						cols++;
 					}
-					layoutBuy.BuyItems.Children.Add(item_0);
+					layoutBuy.BuyLayout.Children.Add(item_0);
 				}
 			}
 

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using Technewlogic.WpfDialogManagement.Contracts;
 using System.Windows.Media.Imaging;
 using TormeNia.Main;
-using TormeNia.Pay;
-using TormeNia.Reg;
 
 
 namespace TormeNia.Main
@@ -24,7 +22,7 @@ namespace TormeNia.Main
             InitializeComponent();
         }
 
-        ICustomContentDialog Dialog;
+        public ICustomContentDialog Dialog;
         Action RefreshRunnable;
         MyModulePrice Price { get; set; }
 
