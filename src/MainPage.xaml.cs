@@ -15,12 +15,11 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using Technewlogic.WpfDialogManagement.Contracts;
-using static TormeNia.Main.MyExtsRichTextBox;
-using static TormeNia.MyBlogCheckThread;
-using static TormeNia.MyDataStore;
-using static TormeNia.MyDbUtil;
-using static TormeNia.MyDownloadSite;
-using static TormeNia.MyRegUtil;
+using static TormeNia.Main.MyBlogCheckThread;
+using static TormeNia.Main.MyDataStore;
+using static TormeNia.Main.MyDbUtil;
+using static TormeNia.Main.MyDownloadSite;
+using static TormeNia.Main.MyRegUtil;
 using MessageBox = System.Windows.MessageBox;
 
 namespace TormeNia.Main
@@ -520,8 +519,7 @@ namespace TormeNia.Main
                     word_count = wordDb.englishWordDS.getRowCount();
                     word_countLearnt = AppUtil.sysDataDb.getLearnKnownOrCheckedWordCount("B2", null, null);
                 }
-                // This label always shows the plain total, without the learnt count.
-                mi4.MainCountTextView.Content = word_count +  LanguageResources.Resources._word_s_;
+                mi4.MainCountTextView.Content = (word_countLearnt > 0 && word_countLearnt != word_count ? word_count + " / " + word_countLearnt : word_count + "") + LanguageResources.Resources._word_s_;
 
 
                 MainListPanel.Children.Add(mi4);

@@ -40,11 +40,11 @@ namespace TormeNia.Main
 		/// </summary>
 		/// <param name="sql">SQL</param>
 		/// <returns>false if has problem</returns>
-		public bool sqlExecute(String sql)
+		public bool sqlExecute(String sql, MyVector paramV = null)
 		{
 			lock (syncVar)
 			{
-				new SQLiteCommand(sql, m_dbConnection).ExecuteNonQuery();
+				createCommand(sql, paramV).ExecuteNonQuery();
 				return true;
 			} //#lock
 		} //#sqlExecute()
@@ -58,7 +58,7 @@ namespace TormeNia.Main
 		/// <returns>
 		/// the dataset
 		/// </returns>
-		public MyDataStore getFirstResultSet(String sqlStr, MyVector typeV)
+		public MyDataStore getFirstResultSet(String sqlStr, MyVector typeV, MyVector paramV = null)
 		{
 			lock (syncVar)
 			{
@@ -67,7 +67,7 @@ namespace TormeNia.Main
 
 				try
 				{
-					reader = new SQLiteCommand(sqlStr, m_dbConnection).ExecuteReader();
+					reader = createCommand(sqlStr, paramV).ExecuteReader();
 					if (reader != null)
 					{
 						ds = new MyDataStore(this, reader, typeV);
@@ -84,6 +84,23 @@ namespace TormeNia.Main
 				return ds;
 			} //#lock
 		} //#getFirstResultSet()
+
+
+		/// <summary>
+		/// The values of paramV are bound in order to the ? placeholders of sql; null binds NULL.
+		/// </summary>
+		private SQLiteCommand createCommand(String sql, MyVector paramV)
+		{
+			SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection);
+			if (paramV != null)
+			{
+				foreach (object value in paramV)
+				{
+					command.Parameters.AddWithValue(null, value ?? DBNull.Value);
+				} //#foreach
+			} //#if
+			return command;
+		} //#createCommand()
 
 
 		/// <summary>

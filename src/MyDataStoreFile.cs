@@ -388,7 +388,7 @@ namespace TormeNia.Main
             {
                 MyUtilBase.printStackTrace(exc);
             }
-            for (int i = 0; i < globals.writersV.Count; i++)
+            for (int i = globals.writersV.Count - 1; i >= 0; i--)
             {
                 ((MyDataStoreFileWriterVariables)globals.writersV[i]).close();
             }

@@ -428,7 +428,7 @@ namespace TormeNia.Main
 		/// <returns>true if Message must be displayed every time the program starts</returns>
 		public bool isModuleMessageAlwaysVisible()
 		{
-			Boolean isVisible = new Boolean(getDbParameter("MESSAGE_ALWAYS_VISIBLE"));
+			Boolean isVisible = Convert.ToBoolean(getDbParameter("MESSAGE_ALWAYS_VISIBLE"));
 			if (isVisible == null)
 			{
 				isVisible = (Boolean)false;

@@ -162,12 +162,12 @@ namespace TormeNia.Main
         /// Exceptions propagate. lastSQL is cleared only on success, so after a failure it still
         /// holds the failing statement.
         /// </summary>
-        public void execSQL(String sql)
+        public void execSQL(String sql, MyVector paramV = null)
         {
             lock (MyCon.syncVar)
             {
                 lastSQL = sql;
-                myCon.sqlExecute(sql);
+                myCon.sqlExecute(sql, paramV);
                 lastSQL = "";
             }
         }
@@ -196,12 +196,12 @@ namespace TormeNia.Main
         /// typeV holds one code per selected column, in SELECT order; every query here builds it
         /// that way.
         /// </summary>
-        public MyDataStore query(String sql, MyVector typeV)
+        public MyDataStore query(String sql, MyVector typeV, MyVector paramV = null)
         {
             lock (MyCon.syncVar)
             {
                 this.lastSQL = sql;
-                MyDataStore ds = myCon.getFirstResultSet(sql, typeV);
+                MyDataStore ds = myCon.getFirstResultSet(sql, typeV, paramV);
                 this.lastSQL = "";
                 return ds;
             }

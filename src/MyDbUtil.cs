@@ -1,4 +1,3 @@
-using MySpace.Main;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -357,7 +357,7 @@ namespace TormeNia.Main
 
         public bool canDownload(string moduleCode)
         {
-            Boolean b = new Boolean(canDownloadMap.get(moduleCode));
+            Boolean b = Convert.ToBoolean(canDownloadMap.get(moduleCode) ?? true);
             if (b == null)
                 b = true;
 

@@ -284,7 +284,7 @@ namespace TormeNia.Main
         }
 
         public static void stop(this SpeechSynthesizer source){
-            source.Pause();
+            source.SpeakAsyncCancelAll();
         }
         public static  bool isSpeaking(this SpeechSynthesizer source){
             return source.State == SynthesizerState.Speaking;
@@ -417,12 +417,12 @@ namespace TormeNia.Main
         }
 
         /// <summary>
-        /// Builds one two-item row per entry of fullIntervallHashMap, key first and value second.
+        /// Builds one two-item row per entry of this map, key first and value second.
         /// </summary>
         public MyVector entriesToMyVector2D(){
             MyVector ret = new MyVector(size());
 
-            foreach (KeyValuePair<TKey, TValue> pair in fullIntervallHashMap) {
+            foreach (KeyValuePair<TKey, TValue> pair in this) {
                 MyVector rowV = new MyVector(2);
                 rowV.add(pair.Key);
                 rowV.add(pair.Value);
@@ -434,7 +434,7 @@ namespace TormeNia.Main
         public MyVector keysToMyVector(){
             MyVector ret = new MyVector(size());
 
-            foreach (KeyValuePair<TKey, TValue> pair in fullIntervallHashMap) {
+            foreach (KeyValuePair<TKey, TValue> pair in this) {
                 ret.add(pair.Key);
             }
             return ret;

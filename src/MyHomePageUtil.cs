@@ -1,4 +1,3 @@
-using MySpace.Main;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -175,23 +174,23 @@ namespace TormeNia.Main
 		}
 
 		/// <summary>
-		/// For the ENRU, ENDE and ENSK builds the suffix is appended straight after the subfolder
-		/// with no slash. Other builds add a path that starts with a slash.
+		/// For the ENRU, ENDE and ENSK builds the page lies in the language subfolder; other
+		/// builds add a path under index.php.
 		/// </summary>
 		public static string getMyHomePagePrivacyPolicy() 
 		{
 			string res = getMyHomePage(true);
 			if (AppConstants.isENRU_VERSION)
 			{
-				res += "privacy-policy-ru";
+				res += "/privacy-policy-ru";
 			}
 			else if (AppConstants.isENDE_VERSION)
 			{
-                res += "privacy-policy-de";
+                res += "/privacy-policy-de";
 			}
 			else if (AppConstants.isENSK_VERSION)
 			{
-                res += "privacy-policy-sk";
+                res += "/privacy-policy-sk";
 			}
 			else
 			{

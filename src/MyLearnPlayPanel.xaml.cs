@@ -1258,7 +1258,7 @@ namespace TormeNia.Main
 
         public void fillImage(int meaningIndex)
         {
-            if ("0".Equals(this.imageSize) || meaningIndex < 0 || myWordData.hasImage(meaningIndex))
+            if ("0".Equals(this.imageSize) || meaningIndex < 0 || !myWordData.hasImage(meaningIndex))
             {
                 this.imageLinearLayout.Visibility = Visibility.Collapsed;
             }
@@ -2320,7 +2320,7 @@ namespace TormeNia.Main
                 {
                     if (enhuWordMode)
                     {
-                        for (int ii = 0; ii < myWordData.hu_word_mp3V.Count; ii++)
+                        for (int ii = 0; ii < myWordData.hu_wordV.Count; ii++)
                         {
                             if (ii > 0)
                             {
@@ -2369,7 +2369,7 @@ namespace TormeNia.Main
                         }
 
                         openationV.Add("WAIT:500");
-                        for (int ii = 0; ii < myWordData.hu_word_mp3V.Count; ii++)
+                        for (int ii = 0; ii < myWordData.hu_wordV.Count; ii++)
                         {
                             if (ii > 0)
                             {

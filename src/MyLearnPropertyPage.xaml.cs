@@ -325,10 +325,7 @@ namespace TormeNia.Main
 
                     this.learnPanel.isExampleCheck = isExampleCheckCheckBox.IsChecked.Value;
 
-                    // The starting value is read from AppUIUtil.myLearnPlayPanel, not from
-                    // this.learnPanel. Only the check modes replace it with the example-direction
-                    // choice.
-                    this.learnPanel.enhuExampleMode = AppUIUtil.myLearnPlayPanel.enhuWordMode;
+                    this.learnPanel.enhuExampleMode = this.learnPanel.enhuWordMode;
                     if (learnMode.equals("CHECK") || learnMode.equals("CHECKEXAMPLE"))
                     {
                         if (enhuExampleModeRadioButton.IsChecked.Value == true)

@@ -1,5 +1,4 @@
 namespace TormeNia.Main {
-    using evdelio.Util;
     using System;
     using System.Windows;
 
@@ -709,10 +708,8 @@ namespace TormeNia.Main {
                     ret.add(@$"WAIT:{learnProperties.waitBeforeExampleRepeats}");
                 }
             } else if (operation.StartsWith(@$"ADD_OPERATION_WAIT_BETWEEN_EN_HU_EXAMPLES_FIRST_DIFF")) {
-                // The example first-wait is also reduced by the word repeat wait, not by the
-                // example repeat wait.
-                if (learnProperties.firstWaitBetweenEnHuExamples - learnProperties.waitBeforeWordRepeats > 0) {
-                    ret.add(@$"WAIT:{learnProperties.firstWaitBetweenEnHuExamples - learnProperties.waitBeforeWordRepeats}");
+                if (learnProperties.firstWaitBetweenEnHuExamples - learnProperties.waitBeforeExampleRepeats > 0) {
+                    ret.add(@$"WAIT:{learnProperties.firstWaitBetweenEnHuExamples - learnProperties.waitBeforeExampleRepeats}");
                 }
             } else if (operation.StartsWith(@$"ADD_OPERATION_WAIT_BETWEEN_EN_HU_EXAMPLES")) {
                 if (learnProperties.waitBetweenEnHuExamples > 0) {
@@ -2107,9 +2104,7 @@ namespace TormeNia.Main {
         }
         
         public static string getModuleName(string module_code) {
-            // The check looks at the current module rather than the argument, so while the custom
-            // module is current every code is named "Own".
-            if (MyLearnProperties.CUSTOM.Equals(MyLearnProperties.curModuleCode)) {
+            if (MyLearnProperties.CUSTOM.Equals(module_code)) {
                 return MyUtil.fordit("Own");
             }
             MyWordLearningDbFile learningDbFile = MyDbUtil.getWordDb(module_code);

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using Technewlogic.WpfDialogManagement.Contracts;
 using TormeNia.Main;
 using System.ComponentModel;
-using TormeNia.Pay;
-using TormeNia.Reg;
 
 
 namespace TormeNia.Main

@@ -1,7 +1,6 @@
 using System;
 using TormeNia;
 using TormeNia.Main;
-using TormeNia.SimpleJson;
 
 namespace TormeNia.Main
 {

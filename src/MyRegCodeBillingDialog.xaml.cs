@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Technewlogic.WpfDialogManagement.Contracts;
 using TormeNia.Main;
 using System.ComponentModel;
-using TormeNia.Reg;
 
 namespace TormeNia.Main
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using TormeNia;
 using TormeNia.Main;
-using TormeNia.SimpleJson;
 
 namespace TormeNia.Main
 {

@@ -89,7 +89,7 @@ namespace TormeNia.Main
             {
                 // This delay debounces typing. If another keystroke arrives within 400 ms, this
                 // run sees Stop and exits before it touches any dictionary.
-                Thread.Sleep(400);
+                System.Threading.Thread.Sleep(400);
                 if (Stop)
                     return;
                 // Holding the same lock that textChanged takes while starting a thread means only
@@ -566,7 +566,7 @@ namespace TormeNia.Main
                 // The checkbox states are read here, on the UI thread, and passed in. The worker
                 // thread never reads controls.
                 searchThread.myInit(toSearch, this, (bool)searchInExampleSentencesCheckBox.IsChecked, (bool)searchInExternalDictionariesCheckBox.IsChecked);
-                Thread thread = new Thread(searchThread.run);
+                System.Threading.Thread thread = new System.Threading.Thread(searchThread.run);
                 thread.Start();
             }
         }

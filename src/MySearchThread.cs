@@ -247,8 +247,7 @@ namespace TormeNia.Main {
                                 if (rowID_lengthHM_Old == null)
                                     rowID_lengthHM_Old = rowID_lengthHM;
                                 else {
-                                    foreach (var entry in rowID_lengthHM_Old) {
-                                        Integer key = new Integer(entry.Key);
+                                    foreach (var key in rowID_lengthHM_Old.Keys.ToList()) {
                                         if (!rowID_lengthHM.containsKey(key))
                                             MyExtensions.remove(rowID_lengthHM_Old, key);
                                     }
@@ -256,8 +255,7 @@ namespace TormeNia.Main {
                                 if (rowID_lengthHM_Old2 == null)
                                     rowID_lengthHM_Old2 = rowID_lengthHM2;
                                 else {
-                                    foreach (var entry in rowID_lengthHM_Old2) {
-                                        Integer key = new Integer(entry.Key);
+                                    foreach (var key in rowID_lengthHM_Old2.Keys.ToList()) {
                                         if (!rowID_lengthHM2.containsKey(key))
                                             MyExtensions.remove(rowID_lengthHM_Old2, key);
                                     }
@@ -392,9 +390,7 @@ namespace TormeNia.Main {
                                 for (int i = 0; i < affixV.Count; i++) {
                                     string affix = (string)affixV[i];
                                     if (this.toSearch.EndsWith(affix)) {
-                                        // Always true for a suffix the text ends with, so even a
-                                        // bare suffix like "s" is stripped to an empty search.
-                                        if (this.toSearch.Length + 2 > affix.Length) {
+                                        if (this.toSearch.Length > affix.Length + 2) {
                                             this.toSearch = this.toSearch.Substring(0, this.toSearch.Length - affix.Length);
                                             this.doSearch();
                                             return;

@@ -9,6 +9,6 @@ namespace TormeNia.Main {
     /// </summary>
     bool isStoppedProcess();
     void stopTheProcess();
-    void displayMessage(string message1, string message2, string message3, Object _object);    
+    void displayMessage(string message1, string message2 = null, string message3 = null, Object _object = null);    
   }
 }

@@ -939,7 +939,7 @@ namespace TormeNia.Main
                                     string column = (string)impRow.columnV.get(k2);
                                     string columnStrValue = (string)impRow.sqlValueV.get(k2);
 
-                                    if (!(bool)new Boolean(syncineUUUH.get(k2)))
+                                    if (!Convert.ToBoolean(syncineUUUH.get(k2)))
                                     {
                                         if (sb1.Length != 0)
                                         {
@@ -962,7 +962,7 @@ namespace TormeNia.Main
                                         sb4.Append(columnStrValue);
                                     }
 
-                                    if ((bool)new Boolean(syncineUUUH.get(k2)))
+                                    if (Convert.ToBoolean(syncineUUUH.get(k2)))
                                     {
                                         if (sb5.Length != 0)
                                         {

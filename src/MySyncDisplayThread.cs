@@ -1,7 +1,5 @@
 using System;
 using System.Windows;
-using Common.Main;
-using Common.Utils;
 
 namespace TormeNia.Main
 {
@@ -253,7 +251,7 @@ namespace TormeNia.Main
 
                     MyUtil.post(delegate()
                     {
-                        Common.Main.MyProgressDialog prDlg = new Common.Main.MyProgressDialog(runRunnable);
+                        MyProgressDialog prDlg = new MyProgressDialog(runRunnable);
                         prDlg.showDialog();
                     });
                 }

@@ -1,6 +1,4 @@
 using System;
-using Common.Main;
-using Common.Utils;
 
 namespace TormeNia.Main
 {

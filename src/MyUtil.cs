@@ -274,7 +274,7 @@ namespace TormeNia.Main
             {
                 if (e != null)
                 {
-                    MyErrorPage p = new MyErrorPage();
+                    MyErrorReportPage p = new MyErrorReportPage();
                     p.Show(title + "\r\n" + message2, e);
                     return;
                 }
@@ -631,10 +631,7 @@ namespace TormeNia.Main
 
         public static string getCountry()
         {
-            // Goes through the culture's DisplayName. This throws CultureNotFoundException when
-            // that name is not a recognised culture name, and RegionInfo throws for neutral
-            // cultures.
-            return new System.Globalization.RegionInfo(new System.Globalization.CultureInfo(System.Threading.Thread.CurrentThread.CurrentCulture.DisplayName).LCID).Name;
+            return new System.Globalization.RegionInfo(new System.Globalization.CultureInfo(System.Threading.Thread.CurrentThread.CurrentCulture.Name).LCID).Name;
         }
 
         /// <summary>

@@ -42,11 +42,8 @@ namespace TormeNia.Main
 		{
 		}
 
-		/// <summary>
-		/// The withErrorMsg argument is not passed on; this chain always forwards true.
-		/// </summary>
 		public MyWordData(String word_code0, bool isAddBrWordToUsWord, bool withErrorMsg)
-			: this(word_code0, null, -1, isAddBrWordToUsWord, true)
+			: this(word_code0, null, -1, isAddBrWordToUsWord, withErrorMsg)
 		{
 		}
 
@@ -960,9 +957,8 @@ namespace TormeNia.Main
 				this.hu_example_mp3V.add(hu_example_mp3_0);
 			}
 
-			// The number of US example clips follows the count of native examples, not British
-			// ones.
-			for(int i = 1; i <= System.Math.Min(this.hu_exampleV.size(), 9); i++)
+			// The number of US example clips follows the count of English examples.
+			for(int i = 1; i <= System.Math.Min(this.us_exampleV.size(), 9); i++)
 			{
 				String extStr = "";
 				if(i > 1)

@@ -685,7 +685,7 @@ namespace TormeNia.Main
         }
         public void readHungarian(Object obj)
         {
-            // Same split as readEnglish: playWord for A1 to B2, TTS from HU_WORD for every other
+            // Same split as readEnglish: playWord for A1 to B2, TTS of the native word for every other
             // module.
             if (MyDbUtil.isA1A2B1B2(CurrentModuleCode))
             {
@@ -697,9 +697,8 @@ namespace TormeNia.Main
                 String huText = "";
                 if (!MyUtilBase.isEmpty(CurrentWordCode))
                 {
-                    huText = word_db.englishWordDS.getStringValueAt(CurrentIndex, "HU_WORD");
-                    // The second language is whatever the default language code is, upper-cased,
-                    // so it follows the build rather than always being Hungarian.
+                    huText = word_db.englishWordDS.getStringValueAt(CurrentIndex, AppConstants.isENRU_VERSION ? "RU_WORD" : AppConstants.isENDE_VERSION ? "DE_WORD" : AppConstants.isENSK_VERSION ? "SK_WORD" : "HU_WORD");
+                    // Column and spoken language both follow the build's native language.
                     String language_code = MyExtensions.toUpperCase(MyLanguageUtil.getDefLanguage());
                     CurrentMySearchPage.speakTTS(language_code, huText); 
                 }
