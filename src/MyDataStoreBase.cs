@@ -175,7 +175,7 @@ namespace TormeNia.Main
 
 				public static string getUniqueFileName(string eleje)
 				{
-						return null;
+						return System.IO.Path.Combine(System.IO.Path.GetTempPath(), eleje + Guid.NewGuid().ToString("N"));
 				}
 
 				/**
