@@ -138,7 +138,7 @@ namespace TormeNia.Main
                     needToDownloadModuleV.add(module);
                     if ("wl".Equals(realModuleType))
                     {
-                        Float actSize = (Float)needToDownloadSizeWLMinMap.get(moduleCode);
+                        Float actSize = (Float)(float?)needToDownloadSizeWLMinMap.get(moduleCode);
                         if (actSize == null)
                             actSize = 0.0f;
 
@@ -148,7 +148,7 @@ namespace TormeNia.Main
                     }
                     else if ("wdic".Equals(realModuleType))
                     {
-                        Float actSize = (Float)needToDownloadSizeWDicMap.get(moduleCode);
+                        Float actSize = (Float)(float?)needToDownloadSizeWDicMap.get(moduleCode);
                         if (actSize == null)
                             actSize = 0.0f;
 
@@ -158,7 +158,7 @@ namespace TormeNia.Main
                     }
                     else
                     {
-                        Float actSize = (Float)needToDownloadSizeAudXImgxMap.get(moduleCode);
+                        Float actSize = (Float)(float?)needToDownloadSizeAudXImgxMap.get(moduleCode);
                         if (actSize == null)
                             actSize = 0.0f;
 
@@ -172,7 +172,7 @@ namespace TormeNia.Main
                 {
                     if ("wl".Equals(realModuleType))
                     {
-                        Float actSize = (Float)needToRefreshSizeWLMinMap.get(moduleCode);
+                        Float actSize = (Float)(float?)needToRefreshSizeWLMinMap.get(moduleCode);
                         if (actSize == null)
                             actSize = 0.0f;
 
@@ -182,7 +182,7 @@ namespace TormeNia.Main
                     }
                     else if ("wdic".Equals(realModuleType))
                     {
-                        Float actSize = (Float)needToRefreshSizeWDicMap.get(moduleCode);
+                        Float actSize = (Float)(float?)needToRefreshSizeWDicMap.get(moduleCode);
                         if (actSize == null)
                             actSize = 0.0f;
 
@@ -192,7 +192,7 @@ namespace TormeNia.Main
                     }
                     else
                     {
-                        Float actSize = (Float)needToRefreshSizeAudXImgxMap.get(moduleCode);
+                        Float actSize = (Float)(float?)needToRefreshSizeAudXImgxMap.get(moduleCode);
                         if (actSize == null)
                             actSize = 0.0f;
 
@@ -254,7 +254,7 @@ namespace TormeNia.Main
             }
             else
             {
-                Float actSize = (Float)needToDownloadSizeAudXImgxMap.get(moduleCode);
+                Float actSize = (Float)(float?)needToDownloadSizeAudXImgxMap.get(moduleCode);
                 if (actSize == null)
                     actSize = 0.0f;
 
@@ -326,7 +326,7 @@ namespace TormeNia.Main
             }
             else
             {
-                Float actSize = (Float)needToRefreshSizeAudXImgxMap.get(moduleCode);
+                Float actSize = (Float)(float?)needToRefreshSizeAudXImgxMap.get(moduleCode);
                 if (actSize == null)
                     actSize = 0.0f;
 
