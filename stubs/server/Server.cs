@@ -115,6 +115,12 @@ namespace StandInServer
                     if (request != null)
                     {
                         respond(stream, request);
+                        // The client reads to the end before the socket goes, so no reset cuts the reply.
+                        client.Client.Shutdown(SocketShutdown.Send);
+                        client.ReceiveTimeout = 5000;
+                        while (stream.Read(new byte[512], 0, 512) > 0)
+                        {
+                        }
                     }
                 }
                 catch (IOException e)
@@ -141,7 +147,7 @@ namespace StandInServer
                 body = Encoding.UTF8.GetBytes(e.Message);
             }
             string head = "HTTP/1.1 " + status + (status == 200 ? " OK" : status == 404 ? " Not Found" : " Error") + "\r\n"
-                + "Content-Type: " + contentType + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n";
+                + "Content-Type: " + contentType + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n";
             byte[] headBytes = Encoding.ASCII.GetBytes(head);
             stream.Write(headBytes, 0, headBytes.Length);
             stream.Write(body, 0, body.Length);
