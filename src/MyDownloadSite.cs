@@ -409,33 +409,12 @@ namespace TormeNia.Main
             return v;
         }
 
-        private static bool isInList(string listStr, string value)
-        {
-            MyVector v = splitList(listStr);
-            for (int i = 0; i < v.size(); i++)
-            {
-                if (MyExtensions.equalsIgnoreCase((string)v.get(i), value))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         /// <summary>
         /// True when value is in cond (or cond is empty) and not in notCond.
         /// </summary>
         private static bool isValueOk(string cond, string notCond, string value)
         {
-            if (!MyUtilBase.isEmpty(cond) && !isInList(cond, value))
-            {
-                return false;
-            }
-            if (!MyUtilBase.isEmpty(notCond) && isInList(notCond, value))
-            {
-                return false;
-            }
-            return true;
+            return isAnyOk(cond, notCond, item => MyExtensions.equalsIgnoreCase(item, value));
         }
 
         public static bool isLangOk(string cond, string notCond, string lang)

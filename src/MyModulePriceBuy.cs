@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace TormeNia.Main
 {
@@ -25,10 +24,10 @@ namespace TormeNia.Main
         /// </summary>
         public string getPriceStr(bool withVAT, bool withPlusVATText)
         {
-            float value = parseFloat(price);
+            float value = MyUtilBase.stringToFloat(price, 0f);
             if (withVAT)
             {
-                value = value * (100f + parseFloat(vat)) / 100f;
+                value = value * (100f + MyUtilBase.stringToFloat(vat, 0f)) / 100f;
             }
             string ret = MyUtilBase.floatToString(value, 2);
             if (!MyUtilBase.isEmpty(currency))
@@ -51,21 +50,11 @@ namespace TormeNia.Main
         /// </summary>
         public string getPlusVATStr()
         {
-            if (parseFloat(vat) <= 0f)
+            if (MyUtilBase.stringToFloat(vat, 0f) <= 0f)
             {
                 return "";
             }
             return "+ " + vat + "% " + MyUtil.fordit("VAT");
-        }
-
-        private static float parseFloat(string str)
-        {
-            float value;
-            if (MyUtilBase.isEmpty(str) || !float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
-            {
-                return 0f;
-            }
-            return value;
         }
     }
 }
