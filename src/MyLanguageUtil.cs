@@ -143,6 +143,8 @@ namespace TormeNia.Main
 		public static void setResourceLanguage(string lang)
 		{
 			System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(lang);
+			// Worker threads adopt the UI culture from here.
+			TormeNiaMain.cultureInfo = System.Threading.Thread.CurrentThread.CurrentUICulture;
 		}
 		public static string getLocaleLanguage()
 		{

@@ -16,7 +16,7 @@ namespace TormeNia.Main
     public partial class TormeNiaMain : Window
     {
         public static DialogManager myDialogManager;
-        // The UI culture of the stored LANGUAGE, which worker threads adopt.
+        // The UI culture of the stored LANGUAGE (MyLanguageUtil.setResourceLanguage), which worker threads adopt.
         public static CultureInfo cultureInfo;
 
         private const uint ES_CONTINUOUS = 0x80000000;
@@ -32,7 +32,6 @@ namespace TormeNia.Main
             InitializeComponent();
             new AppUtil(this);
             AppUIUtil.InitApp(this);
-            cultureInfo = new CultureInfo(MyLanguageUtil.getCurLanguageCode());
         }
 
         public void Navigate(UserControl nextPage)

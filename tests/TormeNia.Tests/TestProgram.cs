@@ -47,7 +47,6 @@ namespace TormeNia.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(MyDbUtil.getInstallTemp2_Path()));
             AppUtil.initSysProperties();
             MyDbUtil.openDatabases();
-            TormeNiaMain.cultureInfo = new System.Globalization.CultureInfo(MyLanguageUtil.getCurLanguageCode());
             AppUtil.sysDataDb.setProperty("http.proxyHost", "127.0.0.1");
             AppUtil.sysDataDb.setProperty("http.proxyPort", server.Port.ToString());
             AppUtil.setInternetProxy(true);
