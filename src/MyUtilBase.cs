@@ -301,6 +301,10 @@ namespace TormeNia.Main
 
         public static string encryptedBase64StringToString(string base64, string password)
         {
+            if (base64 == null)
+            {
+                return null;
+            }
             byte[] b = Convert.FromBase64String(base64);
             encrypt(b, 0, -1, Encoding.UTF8.GetBytes(password), 0);
             return Encoding.UTF8.GetString(b);

@@ -96,6 +96,22 @@ namespace TormeNia.Tests
         }
 
         [Fact]
+        public void withNoLoginSavedTheAccountIsEmptyAndFeedItemsForEmptyEmailsAreKept()
+        {
+            withOwnSettingsDbs(() =>
+            {
+                AppUtil.sysDataDb = createSettingsDb();
+                MyRegWeb regWeb = MyRegWeb.getDefRegWeb();
+                Assert.Equal("", regWeb.email);
+                Assert.Equal("", regWeb.password);
+
+                MyDownloadBlog blog = MyDownloadBlog.getDefSite();
+                blog.importXML("<source><blog><code>newcomers</code><condition emailempty=\"yes\"/></blog></source>");
+                Assert.Equal("newcomers", ((MyBlog)blog.myBlogV.get(0)).code);
+            });
+        }
+
+        [Fact]
         public void registrationIsRefusedByTheServerAndNothingGetsRegistered()
         {
             TestProgram.downloadModules();
