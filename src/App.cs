@@ -6,7 +6,7 @@ using TormeNia.Main;
 
 namespace TormeNia.Main
 {
-    public class App : System.Windows.Application
+    public partial class App : System.Windows.Application
     {
         [STAThread]
         static void Main()
@@ -17,6 +17,7 @@ namespace TormeNia.Main
 
         private App()
         {
+            InitializeComponent();
             // Registered in the constructor so errors on the UI dispatcher thread are caught from
             // startup.
             this.Dispatcher.UnhandledException +=

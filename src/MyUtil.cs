@@ -339,8 +339,8 @@ namespace TormeNia.Main
             }
             Dialog.Yes = () =>
             {
-                // yesListener must not be null, and the dialog is not closed here. A worker that
-                // is already busy makes RunWorkerAsync throw.
+                // yesListener must not be null; the dialog closes itself after this action. A
+                // worker that is already busy makes RunWorkerAsync throw.
                 yesListener.RunWorkerAsync();
             };
             Dialog.No = () =>

@@ -1,5 +1,6 @@
 // Stand-in for the Technewlogic.WpfDialogManagement library (not to be had here): the dialog that
-// DialogManager creates, shown as a dimmed layer over the parent with the buttons of its DialogMode.
+// DialogManager creates, shown as a dimmed layer over the parent with the buttons of its DialogMode;
+// each button runs its action and closes the dialog.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -98,17 +99,15 @@ namespace Technewlogic.WpfDialogManagement.DialogProviders
             buttons.Children.Add(button);
         }
 
-        // A button without an action of its own just closes the dialog.
+        // A button runs its action, if it has one, and then closes the dialog (a second Close of
+        // an action that closes it itself does nothing).
         private void run(Action action)
         {
             if (action != null)
             {
                 action();
             }
-            else
-            {
-                Close();
-            }
+            Close();
         }
     }
 }
