@@ -141,8 +141,8 @@ namespace TormeNia.Main
         }
 
         /// <summary>
-        /// These properties load lazily on read but raise no change notice on set. Bindings only
-        /// see new values when they read again.
+        /// These properties load lazily on read but raise no change notice on set. Bindings see
+        /// new values when initView's notice makes them read again.
         /// </summary>
         public string EnSearchWordTextViewText { get { initViewComplete(); return _EnSearchWordTextViewText; } set => _EnSearchWordTextViewText = value; }
         public string HuSearchWordTextViewText { get { initViewComplete(); return _HuSearchWordTextViewText; } set => _HuSearchWordTextViewText = value; }
@@ -406,8 +406,9 @@ namespace TormeNia.Main
             initView(CurrentModuleCode, CurrentIsExample, CurrentIndex, CurrentWordCode, CurrentMySearchPage, code);
         }
         /// <summary>
-        /// Only records state and clears IsInitialized. The database work is deferred to
-        /// initViewComplete, which runs on the first bound getter read.
+        /// Only records state, clears IsInitialized and tells the bindings to read every property
+        /// again. The database work is deferred to initViewComplete, which runs on the first bound
+        /// getter read.
         /// </summary>
         public void initView(string ModuleCode, bool IsExample, int Index, string WordCode, MySearchPage MySearchPage, MySearchPage.MyCodeString code)
         {
@@ -427,6 +428,7 @@ namespace TormeNia.Main
             // loader.
             AddToOwnButtonContent = LanguageResources.Resources.Add_to_your_own_word_list;
             RemoveFromOwnButtonContent = LanguageResources.Resources.Remove_to_your_own_word_list;
+            NotifyPropertyChanged(string.Empty);
         }
 
         /// <summary>
