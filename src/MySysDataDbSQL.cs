@@ -873,7 +873,8 @@ namespace TormeNia.Main
 
         /// <summary>
         /// null leaves a flag as it is. Known keeps the time it was first set; each check sets
-        /// the check time and counts one more, unchecking clears both.
+        /// the check time and counts one more, unchecking clears both. The category tiles'
+        /// counts are recalculated on the next category page.
         /// </summary>
         public void setLearnWordKnownAndChecked(String word_code, bool? known, bool? @checked)
         {
@@ -893,6 +894,7 @@ namespace TormeNia.Main
             sql = sql + " WHERE word_code=?";
             paramV.add(word_code);
             execSQL(sql, paramV);
+            setProperty("NEED_RECALCULATE_LEARNCATEGORY", "Y");
         }
 
         public void addToLearnWordDisplayed(String word_code, int n)
@@ -985,7 +987,8 @@ namespace TormeNia.Main
         /// <summary>
         /// Counts one right answer for the meaning, or clears it. The word counts as example checked
         /// (example_checked_datetime) while all of its exampleCount examples are checked;
-        /// example_checked_count is the number of checked meanings.
+        /// example_checked_count is the number of checked meanings. The category tiles' counts are
+        /// recalculated on the next category page.
         /// </summary>
         public void setLearnExampleChecked(String word_code, int meaningIndex, int exampleCount, bool isChecked)
         {
@@ -1004,6 +1007,7 @@ namespace TormeNia.Main
             String now = nowStr();
             execSQL("UPDATE learnword SET example_checked_status=?, example_checked_count=?, example_checked_datetime=?, modify_date=?, mod_up_id=0 WHERE word_code=?",
                     p(String.Join(",", counts), checkedMeanings, allChecked ? now : null, now, word_code));
+            setProperty("NEED_RECALCULATE_LEARNCATEGORY", "Y");
         }
 
         // --- learn time statistics

@@ -21,8 +21,18 @@ namespace TormeNia.Tests
             {
                 AppUtil.sysDataDb.setLearnWordKnownAndChecked(word, false, false);
             }
-            MyLearnUtil.recalculateAllCategories("A1", true);
+            recalculateIfNeeded();
             return MyDbUtil.getWordDb("A1");
+        }
+
+        // What MainPage.loadCategoryPanel3 does with the recalculation flag before it fills the tiles.
+        private static void recalculateIfNeeded()
+        {
+            if (MyExtensions.equals("Y", AppUtil.sysDataDb.getProperty("NEED_RECALCULATE_LEARNCATEGORY", "N")))
+            {
+                MyLearnUtil.recalculateAllCategories(null, true);
+                AppUtil.sysDataDb.setProperty("NEED_RECALCULATE_LEARNCATEGORY", "N");
+            }
         }
 
         private static List<string> words(MyDataStore ds)
@@ -126,7 +136,7 @@ namespace TormeNia.Tests
             AppUtil.sysDataDb.setLearnWordKnownAndChecked("A1W002", null, true);
             Assert.Equal(2, AppUtil.sysDataDb.getLearnWordCheckedCount("A1W002"));
             Assert.Empty(checkList("ANIMALS"));
-            MyLearnUtil.recalculateAllCategories("A1", true);
+            recalculateIfNeeded();
             Assert.Equal(1, categoryCount("A1", "ANIMALS", "known"));
             Assert.Equal(1, categoryCount("A1", "ANIMALS", "checked"));
             Assert.Equal(0, categoryCount("A1", "FOOD", "known"));
@@ -135,7 +145,7 @@ namespace TormeNia.Tests
             AppUtil.sysDataDb.setLearnWordKnownAndChecked("A1W002", null, false);
             Assert.Equal(0, AppUtil.sysDataDb.getLearnWordCheckedCount("A1W002"));
             Assert.Equal(4, learnList("ANIMALS").Count);
-            MyLearnUtil.recalculateAllCategories("A1", true);
+            recalculateIfNeeded();
             Assert.Equal(0, categoryCount("A1", "ANIMALS", "known"));
         }
 
