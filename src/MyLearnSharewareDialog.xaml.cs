@@ -412,9 +412,15 @@ public void loadBuy()
 								{
 												// The billing dialog gets startBuyRunnable, a worker
 												// that calls this same method again, so the billing
-												// check runs once more with the new details.
-												MyRegCodeBillingDialog billingDlg = new MyRegCodeBillingDialog(regWeb, startBuyRunnable);
-												if (billingDlg.successful) { billingDlg.show(); }
+												// check runs once more with the new details. It is
+												// created on the UI thread, as runFunction runs in
+												// checkLogin's worker.
+												MyUtil.post( () => {
+													try {
+														MyRegCodeBillingDialog billingDlg = new MyRegCodeBillingDialog(regWeb, startBuyRunnable);
+														if (billingDlg.successful) { billingDlg.show(); }
+													} catch( Exception e ) { MyUtil.msgError(e); }
+												});
 										return;
 								}
 							}

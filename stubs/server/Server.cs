@@ -349,9 +349,11 @@ namespace StandInServer
             return "<error error=\"" + attr(text) + "\"/>";
         }
 
+        // The program's parser does not decode entities in attribute values: only the quote that
+        // would end the value is encoded.
         private static string attr(string value)
         {
-            return WebUtility.HtmlEncode(value ?? "");
+            return (value ?? "").Replace("\"", "&quot;");
         }
 
         private string checkAccount(Account account, Request request)

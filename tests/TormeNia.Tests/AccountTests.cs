@@ -71,7 +71,7 @@ namespace TormeNia.Tests
                 Assert.False(unknown.isError());
                 Assert.Null(unknown.emailObject);
 
-                MyRegWeb created = saveLogin(email, "Geheim-ä1", "Login User");
+                MyRegWeb created = saveLogin(email, "Geheim-ä1", "Jürgen Müller & Co");
                 created.listProductNumbers();
                 Assert.False(created.isError());
                 Assert.Equal(0, created.productNumberV.size());
@@ -80,15 +80,15 @@ namespace TormeNia.Tests
                 MyRegWeb stored = MyRegWeb.getDefRegWeb();
                 stored.listEmail();
                 Assert.Equal(email, stored.emailObject.email);
-                Assert.Equal("Login User", stored.emailObject.fullname);
+                Assert.Equal("Jürgen Müller & Co", stored.emailObject.fullname);
                 Assert.Equal("Geheim-ä1", stored.password);
                 Assert.Equal(stored.password, stored.emailObject.password);
 
-                MyRegWeb wrong = new MyRegWeb(email, "geheim-ä1", "Login User");
+                MyRegWeb wrong = new MyRegWeb(email, "geheim-ä1", "Jürgen Müller & Co");
                 wrong.listEmail();
                 Assert.NotEqual(wrong.password, wrong.emailObject.password);
 
-                saveLogin(email, "Neu-2", "Login User");
+                saveLogin(email, "Neu-2", "Jürgen Müller & Co");
                 stored = MyRegWeb.getDefRegWeb();
                 stored.listEmail();
                 Assert.Equal("Neu-2", stored.emailObject.password);
