@@ -96,7 +96,7 @@ namespace TormeNia.Tests
             Assert.Equal("ENDEA1", (string)price.sharewareTypeV.get(0));
             Assert.False(MyRegUtil.myReg.isRegistered("ENDEA1"));
             Assert.Equal("<b>Englisch A1</b>", price.title);
-            Assert.Equal(1, price.getValidBuys().size());
+            Assert.Equal(2, price.getValidBuys().size());
             MyModulePriceBuy buy = price.getFirstValidBuy();
             Assert.Equal("9.90 EUR", buy.getPriceStr(false, false));
             Assert.Contains("email=[EMAIL]&amp;name=[FULLNAME]", buy.buy);
