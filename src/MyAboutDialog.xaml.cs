@@ -5,7 +5,7 @@ using Technewlogic.WpfDialogManagement.Contracts;
 namespace TormeNia.Main
 {
     /// <summary>
-    /// Shows the program and licence text (plain text with line breaks) under the About caption.
+    /// Shows the program and licence text, an HTML document, formatted under the About caption.
     /// </summary>
     public partial class MyAboutDialog : UserControl
     {
@@ -16,7 +16,7 @@ namespace TormeNia.Main
 
         public void showDialog(string text)
         {
-            AboutTextView.Text = text;
+            MyDocument.fromHtml(text, AboutTextView);
             ICustomContentDialog dialog = TormeNiaMain.myDialogManager.CreateCustomContentDialog(this, LanguageResources.Resources.About, DialogMode.Ok);
             dialog.Ok = () => { dialog.Close(); };
             dialog.Show();
