@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -41,7 +42,11 @@ namespace TormeNia.Main
 
         public string fordit(string key)
         {
-            string text = LanguageResources.Resources.ResourceManager.GetString(key, System.Threading.Thread.CurrentThread.CurrentUICulture);
+            CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            string text = LanguageResources.Resources.ResourceManager.GetString(key, culture);
+            // Many keys are the phrase itself, and a resource name writes every character that a
+            // name can't hold as "_": "Download size" is Download_size.
+            text = text ?? LanguageResources.Resources.ResourceManager.GetString(Regex.Replace(key, @"\W", "_"), culture);
             return text ?? key;
         }
 

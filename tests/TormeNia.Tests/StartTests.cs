@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Runtime.Serialization;
 using TormeNia.Main;
 using Xunit;
 
@@ -130,6 +131,29 @@ namespace TormeNia.Tests
             {
                 AppUtil.sysDataDb.setProperty("LANGUAGE", saved);
                 MyLanguageUtil.curLanguageCode = null;
+                System.Threading.Thread.CurrentThread.CurrentUICulture = ui;
+            }
+        }
+
+        [Fact]
+        public void forditFindsTheResourceOfAPhraseKeyAndOfAnIdentifierKeyInEnglishAndGerman()
+        {
+            // fordit only reads the resources; the window can't be created without WPF, and the
+            // tests don't reference WPF, so its method is called through reflection.
+            object main = FormatterServices.GetUninitializedObject(typeof(TormeNiaMain));
+            Func<string, string> fordit = key => (string)typeof(TormeNiaMain).GetMethod("fordit").Invoke(main, new object[] { key });
+            CultureInfo ui = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("en");
+                Assert.Equal("Download size", fordit("Download size"));
+                Assert.Equal("Pay categories", fordit("Pay_categories"));
+                System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("de");
+                Assert.Equal("Downloadgröße", fordit("Download size"));
+                Assert.Equal("Kostenpflichtige Kategorien", fordit("Pay_categories"));
+            }
+            finally
+            {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = ui;
             }
         }
