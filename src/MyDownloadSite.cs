@@ -334,7 +334,7 @@ namespace TormeNia.Main
                 else if (elem.isStartTag && "price".Equals(elem.tagName))
                 {
                     price = new MyModulePrice();
-                    price.sharewareTypeV = splitList(elem.getAttributeValue("sharewaretypes"));
+                    price.sharewareTypeV = MyUtilBase.tokenize(elem.getAttributeValue("sharewaretypes"), ", ");
                     priceV.add(price);
                     fieldElem = null;
                 }
@@ -389,24 +389,6 @@ namespace TormeNia.Main
                 }
             }
             return moduleV;
-        }
-
-        // Condition lists are comma separated, e.g. lang="de,en".
-        private static MyVector splitList(string listStr)
-        {
-            MyVector v = new MyVector();
-            if (!MyUtilBase.isEmpty(listStr))
-            {
-                string[] parts = listStr.Split(',');
-                for (int i = 0; i < parts.Length; i++)
-                {
-                    if (parts[i].Trim().Length > 0)
-                    {
-                        v.add(parts[i].Trim());
-                    }
-                }
-            }
-            return v;
         }
 
         /// <summary>
@@ -495,9 +477,10 @@ namespace TormeNia.Main
             return true;
         }
 
+        // Condition lists are comma separated, e.g. lang="de,en".
         private static bool isAny(string listStr, Func<string, bool> test)
         {
-            MyVector v = splitList(listStr);
+            MyVector v = MyUtilBase.tokenize(listStr, ", ");
             for (int i = 0; i < v.size(); i++)
             {
                 if (test((string)v.get(i)))

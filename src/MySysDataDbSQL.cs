@@ -38,16 +38,14 @@ namespace TormeNia.Main
         private static MyVector p(params object[] values)
         {
             MyVector v = new MyVector();
-            foreach (object value in values)
-                v.add(value);
+            v.addAll(values);
             return v;
         }
 
         private static MyVector types(params int[] codes)
         {
             MyVector v = new MyVector();
-            foreach (int code in codes)
-                v.add(code);
+            v.addAll(codes);
             return v;
         }
 

@@ -134,10 +134,7 @@ namespace StandInServer
         private static MyVector row(params object[] values)
         {
             MyVector v = new MyVector();
-            foreach (object value in values)
-            {
-                v.add(value);
-            }
+            v.addAll(values);
             return v;
         }
 
