@@ -40,6 +40,7 @@ namespace TormeNia.Main
                 Dialog.Close();
 
             };
+            CloseBtn.Click += (s, a) => Dialog.Close();
             NewCategoryButton.Click += (s, a) =>
             {
 
