@@ -40,7 +40,10 @@ namespace TormeNia.Main
                 Dialog.Close();
 
             };
-            CloseBtn.Click += (s, a) => Dialog.Close();
+            CloseBtn.Click += (s, a) =>
+            {
+                Dialog.Close();
+            };
             NewCategoryButton.Click += (s, a) =>
             {
 
