@@ -112,10 +112,8 @@ public class FontProperty {
                                 // runs past the table is skipped.
                                 if (strOffset >= 0 && strOffset + strLength < table.Length)
                                 {
-                                    // The whole table is decoded as little-endian UTF-16 and then
-                                    // cut using byte offsets as char indexes, so the result does
-                                    // not always match the stored name.
-                                    return new String(System.Text.Encoding.Unicode.GetChars(table), strOffset, strLength);
+                                    // The name bytes are decoded as single-byte characters.
+                                    return System.Text.Encoding.GetEncoding("iso-8859-1").GetString(table, strOffset, strLength);
                                 }
                             }
                         }
