@@ -450,7 +450,7 @@ namespace TormeNia.Main
 
             // expectValue is true after an operator, "(" or ",", where a "-" may begin a negative
             // number in place of acting as subtraction.
-            expectValue = false;
+            expectValue = true;
 
             // Reads the trimmed text one character at a time. c2 is a look-ahead of one character,
             // and a space stands in past the end so that checks of two-character operators never
@@ -575,7 +575,7 @@ namespace TormeNia.Main
                     else if (c == (char)40 || c == (char)41)
                     {
                         addOperatorToken("" + c);
-                        expectValue = true;
+                        expectValue = c == (char)40;
                         parsingDone = true;
                     }
                     else if (c == (char)39 && enableSingleApostropheString)
@@ -806,7 +806,7 @@ namespace TormeNia.Main
                             int offset = 5;
                             if (i - 1 + offset - 1 < expLength)
                             {
-                                String tmpStr = MyExtensions.substring(expStr, i - 1, i + offset);
+                                String tmpStr = MyExtensions.substring(expStr, i - 1, i - 1 + offset);
                                 if (MyExtensions.equals(MyExtensions.toUpperCase(tmpStr), "FALSE") && (!onlyBigLetters || (onlyBigLetters && MyExtensions.equals(tmpStr, "FALSE"))))
                                 {
                                     bool endOfFunctionName = false;
@@ -846,7 +846,7 @@ namespace TormeNia.Main
                             int offset = 4;
                             if (i - 1 + offset - 1 < expLength)
                             {
-                                String tmpStr = MyExtensions.substring(expStr, i - 1, i + offset);
+                                String tmpStr = MyExtensions.substring(expStr, i - 1, i - 1 + offset);
                                 if (MyExtensions.equals(MyExtensions.toUpperCase(tmpStr), "TRUE"))
                                 {
                                     if (!onlyBigLetters || (onlyBigLetters && MyExtensions.equals(tmpStr, "TRUE")))
@@ -954,7 +954,7 @@ namespace TormeNia.Main
                             int offset = 4;
                             if (i - 1 + offset - 1 < expLength)
                             {
-                                String tmpStr = MyExtensions.substring(expStr, i - 1, i + offset);
+                                String tmpStr = MyExtensions.substring(expStr, i - 1, i - 1 + offset);
                                 if (MyExtensions.equals(MyExtensions.toUpperCase(tmpStr), "NULL"))
                                 {
                                     if (!onlyBigLetters || (onlyBigLetters && MyExtensions.equals(tmpStr, "NULL")))
@@ -2199,6 +2199,16 @@ namespace TormeNia.Main
                                 // truncated to an int.
                                 calcResult.newNumber = MyUtilBase.round(calcResult.newNumber, (int)param2.getNumber());
                             }
+                            else if (MyExtensions.equals(function , "COUNTRANGE"))
+                            {
+                                calcResult.newNumber = 0.0;
+                                if (parentDataStore != null)
+                                {
+                                    int fromRow = Math.Max((int)param1.getNumber(), 0);
+                                    int toRow = Math.Min((int)param2.getNumber(), parentDataStore.getRowCount() - 1);
+                                    rangeCalc(function, "", fromRow, toRow, calcResult);
+                                }
+                            }
                             else
                             {
                                 calcResult.known = false;
@@ -2411,7 +2421,7 @@ namespace TormeNia.Main
                         }
                         else if (calcResult.newBooleanIsNull)
                         {
-                            beginToken.setbool(null);
+                            newToken.setbool(null);
                         }
                         else if (calcResult.resultIsString)
                         {
