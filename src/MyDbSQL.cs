@@ -542,7 +542,8 @@ namespace TormeNia.Main
 
                 sql = sql + ")";
                 execSQL(sql);
-                cacheItemRowCount = getItemRowCount() + 1;
+                if (cacheItemRowCount != -1)
+                    cacheItemRowCount = cacheItemRowCount + 1;
             }
             else
             {
@@ -1502,7 +1503,7 @@ namespace TormeNia.Main
                     " FROM property";
             if (id >= 0)
                 sql = sql + "   WHERE id = " + id;
-            MyVector typeV = new MyVector().addAgain((int?)1).addAgain((int?)3).addAgain((int?)1).addAgain((int?)3).addAgain((int?)1).addAgain((int?)3).addAgain((int?)1).addAgain((int?)3).addAgain((int?)1).addAgain((int?)5).addAgain((int?)1)
+            MyVector typeV = new MyVector().addAgain((int?)1).addAgain((int?)3).addAgain((int?)1).addAgain((int?)3).addAgain((int?)1).addAgain((int?)3).addAgain((int?)3).addAgain((int?)1).addAgain((int?)5).addAgain((int?)1)
 
                     ;
 
