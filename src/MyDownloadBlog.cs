@@ -331,13 +331,13 @@ namespace TormeNia.Main
             // here, so the loop below runs even when every flag is false.
             fillStartUrlRefreshValues(forceRefresh);
             int siteNum = 0;
+            int fetchedNum = 0;
             // fillStartUrlRefreshValues has already downloaded the start list if it was empty, so
             // this only fires when that download also yielded nothing, and then it tries once
-            // more. urlRefreshV was sized before this call, so any entries fetched here have no
-            // refresh flag.
+            // more. The refresh flags are rebuilt together with that download.
             if (!MyUtilBase.isEmpty(startUrl) && urlV.size() == 0)
             {
-                downloadStartUrl();
+                fillStartUrlRefreshValues(forceRefresh);
             }
             // Indexes below urlV.size() are the listed feeds and the single extra index is the
             // per-user feed. For example, with 3 feeds and an extra module, i runs 0 to 3 and i ==
@@ -355,6 +355,7 @@ namespace TormeNia.Main
                         if (xmlStr != null)
                         {
                             buff.append("\n" + xmlStr);
+                            fetchedNum++;
                         }
                         // siteNum counts attempted fetches, so a feed that returned null still
                         // counts as a site.
@@ -398,11 +399,11 @@ namespace TormeNia.Main
             {
                 importXML(xml);
             }
-            // If every listed feed was fetched (siteNum at least urlV.size()), the downloaded set
+            // If every listed feed was fetched (fetchedNum at least urlV.size()), the downloaded set
             // counts as complete, so refreshDb may delete stored messages missing from it. When
             // some feeds were skipped as unchanged, deleting is avoided, because their messages
             // were never downloaded in this run.
-            if (siteNum >= urlV.size())
+            if (fetchedNum >= urlV.size())
             {
                 forceRefresh = true;
             }
