@@ -21,7 +21,7 @@ namespace TormeNia.Main
                 downloadItemLayout.displayMessage("STATUS", "RUNNING");
 
                 string remoteFilePath = null;
-                if (myModule.downloadUrl.IndexOf("http://") == -1)
+                if (myModule.downloadUrl.IndexOf("http://") == -1 && myModule.downloadUrl.IndexOf("https://") == -1)
                 {
                     remoteFilePath = MyHomePageUtil.getMyHomePage(false) + "/" + myModule.downloadUrl;
                 }
