@@ -365,8 +365,12 @@ namespace TormeNia.Main
                             {
                                 // Leading spaces after '=' are skipped because tempSb is still
                                 // empty; the first space after a non-empty unquoted value ends it.
-                                if ((ch == ' ' || ch == '\n') && MyExtensions.length(tempSb) != 0)
+                                if (((ch == ' ' || ch == '\n') && MyExtensions.length(tempSb) != 0) || (ch == '/' && nextCh == '>'))
                                 {
+                                    if (ch == '/')
+                                    {
+                                        actElem.isEndTag = true;
+                                    }
                                     isTagAttrValue = false;
 
                                     actAttr.attrValue = MyExtensions.toString(tempSb);
@@ -380,7 +384,7 @@ namespace TormeNia.Main
                                         actElem.elementAttributeV.add(actAttr);
                                     }
                                 }
-                                else if (ch == '>' || ch == '/')
+                                else if (ch == '>')
                                 {
                                     isTagAttrValue = false;
 
