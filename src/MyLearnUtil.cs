@@ -1817,7 +1817,7 @@ namespace TormeNia.Main {
                             for (int i = 0; i < searchNow.sourceDS.getRowCount(); i++) {
                                 MyWordData sourceWordData = searchNow.sourceDS.getWordData(i);
                                 sourceWordData.initTextWord();
-                                string dbEn = sourceWordData.br_word;
+                                string dbEn = sourceWordData.us_word;
 
                                 if (!MyExtensions.equalsIgnoreCase(dbEn, en)) {
                                     ret.addUnique(dbEn);
