@@ -14,6 +14,7 @@ namespace TormeNia.Main
         private Action okRunnable;
         private Action stoppedRunnable;
         private BackgroundWorker backgroundWorker;
+        private bool cancelled;
 
         public MyProgressDialog()
         {
@@ -28,7 +29,7 @@ namespace TormeNia.Main
         }
 
         /// <summary>
-        /// stoppedRunnable is kept but never called here.
+        /// stoppedRunnable is called when the user cancels.
         /// </summary>
         public MyProgressDialog(bool withCancelButton, Action runRunnable, Action okRunnable, Action stoppedRunnable)
         {
@@ -41,9 +42,25 @@ namespace TormeNia.Main
             if (withCancelButton)
             {
                 // Cancel does not stop the worker; runRunnable keeps running while the dialog
-                // closes and okRunnable still runs.
+                // closes and stoppedRunnable runs instead of okRunnable.
                 CancelButton.Click += (object s, RoutedEventArgs e) => {
-                    closeDialog();
+                    if (cancelled)
+                    {
+                        return;
+                    }
+                    cancelled = true;
+                    Dialog.Close();
+                    try
+                    {
+                        if (this.stoppedRunnable != null)
+                        {
+                            this.stoppedRunnable();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        MyUtil.msgError(ex);
+                    }
                 };
             }
             else
@@ -81,8 +98,18 @@ namespace TormeNia.Main
 
                 backgroundWorker.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs e)
                 {
-                    // closeDialog is used for both normal completion and cancel, so okRunnable
-                    // runs in both cases.
+                    // closeDialog runs okRunnable after normal completion; a cancelled dialog is
+                    // already closed.
+                    if (cancelled)
+                    {
+                        return;
+                    }
+                    if (e.Error != null)
+                    {
+                        Dialog.Close();
+                        MyUtil.msgError(e.Error);
+                        return;
+                    }
                     closeDialog();
                 };
 
