@@ -468,6 +468,7 @@ namespace TormeNia.Main
             if (i != -1)
             {
                 this.codeDS.removeRow(i);
+                this.changed = true;
             }
         }
 
