@@ -27,7 +27,7 @@ namespace TormeNia.Main {
         public MySearchDataStore()
             : base() {
             this.addColumn("MODULECODE", "MODULECODE", Type.GetType("System.String"));
-            this.addColumn("INDEX", "INDEX", Type.GetType("System.int32"));
+            this.addColumn("INDEX", "INDEX", Type.GetType("System.Int32"));
             this.addColumn("WORD_CODE", "WORD_CODE", Type.GetType("System.String"));
             this.addColumn("IS_EXAMPLE", "IS_EXAMPLE", Type.GetType("System.String"));
         }
