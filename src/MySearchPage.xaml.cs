@@ -546,7 +546,8 @@ namespace TormeNia.Main
             if (MyUtilBase.isEmpty(toSearch))
                 return;
 
-            resultList.Clear();
+            lock (syncVar)
+                resultList.Clear();
             searchResultListView.InvalidateArrange();
             // A single character is too broad to search. The list is cleared, and the hit count is
             // hidden.
