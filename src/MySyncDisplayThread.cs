@@ -287,6 +287,7 @@ namespace TormeNia.Main
 
                 if (!MySyncSpec.syncImageUpload())
                 {
+                    currentThread = null;
                     return;
                 }
 
