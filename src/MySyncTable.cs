@@ -81,8 +81,8 @@ namespace TormeNia.Main
         }
 
         /// <summary>
-        /// Removes only the first match. columnNotNullableDefaultValueV is left as it is, so after
-        /// a removal its indexes no longer line up with columnV.
+        /// Removes only the first match. columnNotNullableDefaultValueV is shifted as well, so after
+        /// a removal its indexes still line up with columnV.
         /// </summary>
         public void removeColumn(string columnName)
         {
@@ -92,6 +92,7 @@ namespace TormeNia.Main
                 {
                     this.columnV.removeAt(i);
                     this.typeV.removeAt(i);
+                    this.columnNotNullableDefaultValueV.removeAt(i);
                     return;
                 }
             }
