@@ -141,7 +141,7 @@ namespace TormeNia.Main
                 OkButton.IsEnabled = true;
             });
 
-            if (e.Cancelled)
+            if (e.Cancelled || e.Error != null)
             {
                 MyUtil.post(
                     () => {
@@ -150,6 +150,11 @@ namespace TormeNia.Main
                         if (directory.Exists)
                         {
                             directory.Delete(true);
+                        }
+
+                        if (!e.Cancelled)
+                        {
+                            System.Windows.MessageBox.Show(e.Error.Message);
                         }
 
                         Dialog.Close();
