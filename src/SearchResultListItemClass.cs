@@ -736,7 +736,7 @@ namespace TormeNia.Main
                 }
                 MyUtil.msgError(LanguageResources.Resources.Add_to_your_own_word_list, message);
             }
-            else
+            else if (CurrentCode != null)
             {
                 addOrRemoveCustomCategory(CurrentCode.Code, CurrentCode.Text, CurrentWordCode);
             }
@@ -746,6 +746,7 @@ namespace TormeNia.Main
         /// even for words that could no longer be added.
         /// </summary>
         public void removeFromOwn(Object obj){
+            if (CurrentCode == null) return;
             addOrRemoveCustomCategory(CurrentCode.Code, CurrentCode.Text, CurrentWordCode);
         }
         /// <summary>
