@@ -633,6 +633,22 @@ namespace TormeNia.Main
 		bool HasNewVersion
 		{ get; set; }
 
+		private static int CompareVersions(string a, string b)
+		{
+			string[] pa = a.Split('.');
+			string[] pb = b.Split('.');
+			for (int i = 0; i < Math.Max(pa.Length, pb.Length); i++)
+			{
+				string sa = i < pa.Length ? pa[i] : "0";
+				string sb = i < pb.Length ? pb[i] : "0";
+				int na, nb;
+				int c = (int.TryParse(sa, out na) && int.TryParse(sb, out nb)) ? na.CompareTo(nb) : sa.CompareTo(sb);
+				if (c != 0)
+					return c;
+			}
+			return 0;
+		}
+
 		/// <summary>
 		/// Fetches an XML document from the given URL in the background. It offers an update dialog
 		/// only when the version found there is newer than currentVersion.
@@ -661,8 +677,8 @@ namespace TormeNia.Main
 					Info = rxml.SelectNodes("/app/description")[0].InnerText;
 					UpdateUrl = rxml.SelectNodes("/app/update-url")[0].InnerText;
 					NewVersion = rxml.SelectNodes("/app")[0].Attributes["version"].Value;
-					// The versions are compared as strings, not as numbers.
-					HasNewVersion = currentVersion.CompareTo(NewVersion) < 0;
+					// The versions are compared part by part, numeric parts as numbers.
+					HasNewVersion = CompareVersions(currentVersion, NewVersion) < 0;
 				}
 				catch
 				{
