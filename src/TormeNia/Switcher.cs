@@ -240,6 +240,7 @@ namespace TormeNia.Main
                     UserControlList.RemoveAt(UserControlList.Count - 1);
 
                     AppUtil.mainPageInstance.loadCategoryPanel();
+                    return;
                 }
 
                 // The main page is reloaded before it is shown again, so its content is current.
