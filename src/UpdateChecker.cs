@@ -56,9 +56,13 @@ namespace TormeNia.Main
                     UpdateUrl = xmlDoc.SelectNodes("/app/update-url")[0].InnerText;
                     NewVersion = xmlDoc.SelectNodes("/app")[0].Attributes["version"].Value;
 
-                    // This is an ordinal string compare, not a numeric one. For example, "1.10"
-                    // sorts before "1.9", so 1.9 would wrongly count as newer than 1.10.
-                    HasNewVersion = currentVersion.CompareTo(NewVersion) < 0;
+                    // Versions are compared numerically when both parse as System.Version, so 1.10
+                    // counts as newer than 1.9. Otherwise an ordinal string compare is used.
+                    System.Version current, available;
+                    if (System.Version.TryParse(currentVersion, out current) && System.Version.TryParse(NewVersion, out available))
+                        HasNewVersion = current < available;
+                    else
+                        HasNewVersion = currentVersion.CompareTo(NewVersion) < 0;
                 }
                 catch
                 {
