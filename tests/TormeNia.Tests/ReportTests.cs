@@ -16,6 +16,7 @@ namespace TormeNia.Tests
             TestProgram.start();
             Assert.False(checkUpdate(MyRegUtil.getProgramVersion()));
             Assert.True(checkUpdate("4.4"));
+            Assert.False(checkUpdate("4.10"));
         }
 
         private static bool checkUpdate(string currentVersion)
