@@ -78,7 +78,7 @@ namespace TormeNia.Tests
             Assert.True(status.isNeedToDownloadNotA1A2B1B2TOURECON());
         }
 
-        // J19 as MyLearnSharewareDialog.loadBuy/loadBuy2 read the list; filling the shop URL and
+        // The price list, read as MyLearnSharewareDialog.loadBuy/loadBuy2 read it; filling the shop URL and
         // opening the browser (startWebBuy behind MySharewareDialog.checkLogin) is left to the running program.
         [Fact]
         public void priceListOffersThePackageForPurchase()

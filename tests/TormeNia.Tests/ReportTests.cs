@@ -8,7 +8,7 @@ namespace TormeNia.Tests
 {
     public class ReportTests
     {
-        // J29: the update XML compared in MyUpdateChecker's background work; the completion
+        // The update XML compared in MyUpdateChecker's background work; the completion
         // (MyUtil.post → MyUpdateDialog) is left to the running program, so it is held back here.
         [Fact]
         public void updateIsOfferedOnlyForANewerVersion()
@@ -47,7 +47,7 @@ namespace TormeNia.Tests
             }
         }
 
-        // J30: the log that MyErrorReportPage sends as logfilecontent; the page and its post
+        // The log that MyErrorReportPage sends as logfilecontent; the page and its post
         // (WebClient.UploadValues inside its Send handler) are left to the running program.
         [Fact]
         public void errorLogRecordsTheExceptionAndItsCause()
