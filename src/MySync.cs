@@ -621,7 +621,7 @@ namespace TormeNia.Main
                 {
                     MySyncTable syncTable = (MySyncTable)syncTableV.get(k);
 
-                    MyVector isSyncUUUVector = new MyVector(); // Boolean
+                    MyVector isUniqueColumnV = new MyVector(); // Boolean
                     for (int k2 = 0; k2 < syncTable.columnV.size(); k2++)
                     {
                         string column2 = (string)syncTable.columnV.get(k2);
@@ -635,7 +635,7 @@ namespace TormeNia.Main
                                 break;
                             }
                         }
-                        isSyncUUUVector.add(isSync2);
+                        isUniqueColumnV.add(isSync2);
                     }
 
                     sqlStr = "SELECT ";
@@ -703,7 +703,7 @@ namespace TormeNia.Main
                                 xmlStr2.Append("]]>");
                             xmlStr2.Append("</c>\n");
 
-                            if ((bool)isSyncUUUVector.get(k2))
+                            if ((bool)isUniqueColumnV.get(k2))
                             {
                                 if (!"".Equals(table_unique_code))
                                 {
@@ -814,8 +814,8 @@ namespace TormeNia.Main
 
             string last_short_table_name = "";
             string last_table_unique_code = "";
-            MyHashMap<string, MyVector> syncineUUUH_columnMap = new MyHashMap<string, MyVector>();
-            MyHashSet<string> syncineUUUH_shortTableNameV = new MyHashSet<string>();
+            MyHashMap<string, MyVector> isUniqueColumnMap = new MyHashMap<string, MyVector>();
+            MyHashSet<string> changedTableNameSet = new MyHashSet<string>();
             do
             {
                 StringBuilder sb;
@@ -888,7 +888,7 @@ namespace TormeNia.Main
 
                             string cacheKey = syncTable.table + impRow.columnV.ToString();
 
-                            if (!syncineUUUH_columnMap.containsKey(cacheKey))
+                            if (!isUniqueColumnMap.containsKey(cacheKey))
                             { // ez itt gyorsitas
                                 MyVector v2 = new MyVector();
                                 int size = impRow.columnV.size();
@@ -907,19 +907,19 @@ namespace TormeNia.Main
                                     }
                                     v2.add(isSync2);
                                 }
-                                syncineUUUH_columnMap.put(cacheKey, v2);
+                                isUniqueColumnMap.put(cacheKey, v2);
                             }
 
-                            if (!syncineUUUH_shortTableNameV.contains(syncTable.table))
+                            if (!changedTableNameSet.contains(syncTable.table))
                             { // ez itt lassulas lenne, ezt nem csinaljuk meg annyiszor
-                                syncineUUUH_shortTableNameV.add(syncTable.table);
+                                changedTableNameSet.add(syncTable.table);
 
                                 if (stopInterface != null)
                                     stopInterface.displayMessage("Sync", "CHANGEDTABLE",
                                         syncTable.table, syncTable);
                             }
 
-                            MyVector syncineUUUH = (MyVector)syncineUUUH_columnMap.get(cacheKey);
+                            MyVector isUniqueColumnV = (MyVector)isUniqueColumnMap.get(cacheKey);
 
                             if (lastDb != syncTable.db)
                             {
@@ -939,7 +939,7 @@ namespace TormeNia.Main
                                     string column = (string)impRow.columnV.get(k2);
                                     string columnStrValue = (string)impRow.sqlValueV.get(k2);
 
-                                    if (!Convert.ToBoolean(syncineUUUH.get(k2)))
+                                    if (!Convert.ToBoolean(isUniqueColumnV.get(k2)))
                                     {
                                         if (sb1.Length != 0)
                                         {
@@ -962,7 +962,7 @@ namespace TormeNia.Main
                                         sb4.Append(columnStrValue);
                                     }
 
-                                    if (Convert.ToBoolean(syncineUUUH.get(k2)))
+                                    if (Convert.ToBoolean(isUniqueColumnV.get(k2)))
                                     {
                                         if (sb5.Length != 0)
                                         {
