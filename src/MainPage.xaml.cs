@@ -1103,25 +1103,25 @@ namespace TormeNia.Main
                             // Only reached when some words are known but not all, so the
                             // percentage is capped at 99 below and 100% is kept for an exact match
                             // of known and total counts.
-                            int ypro = 0;
+                            int knownPercent = 0;
                             if (catCount == 0)
                             {
                                 // With a zero word count the percentage is left at zero, which
                                 // avoids dividing by zero.
-                                ypro = catCount;
+                                knownPercent = catCount;
                             }
                             else
                             {
                                 // Rounds to the nearest whole percent by adding 0.49 before
                                 // truncating, so 2 known of 3 gives 66.67 + 0.49 = 67.16, shown as
                                 // 67%.
-                                ypro = (int)(((double)catKnownCount / (double)catCount * 100) + 0.49);
+                                knownPercent = (int)(((double)catKnownCount / (double)catCount * 100) + 0.49);
                                 
                                 // 00000-es miatt...
-                                if (ypro > 99) ypro = 99;
+                                if (knownPercent > 99) knownPercent = 99;
                             }
 
-                                word_countTxt = ypro + "%";
+                                word_countTxt = knownPercent + "%";
                         }
                         
                         curCategoryItem.KnownTextView.Content = word_countTxt;

@@ -256,17 +256,17 @@ namespace TormeNia.Main
 				 */
 				public string getWholeColumnAsString(int nCol)
 				{
-						StringBuilder atad;
-						atad = new StringBuilder(1000);
+						StringBuilder data;
+						data = new StringBuilder(1000);
 						for (int i = 0; i < getRowCount(); i++)
 						{
 								// The cast throws InvalidCastException for a non-string cell.
 								// Values are joined with no separator, so cells "ab" and "c" give
 								// "abc".
 								string s = (string)getValueAt(i, nCol);
-                                MyExtensions.append(atad, s);
+                                MyExtensions.append(data, s);
 						}
-						return MyExtensions.toString(atad);
+						return MyExtensions.toString(data);
 				}
 
 				public MyVector getFullRow(int nRow)

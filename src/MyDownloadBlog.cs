@@ -382,10 +382,10 @@ namespace TormeNia.Main
                         // Anything the server sends before the <source element is cut off so only
                         // the feed XML reaches the parser. If no <source tag is found, the whole
                         // reply is kept.
-                        int pizza1 = xmlStr.IndexOf("<source");
-                        if (pizza1 != -1)
+                        int sourceStart = xmlStr.IndexOf("<source");
+                        if (sourceStart != -1)
                         {
-                            xmlStr = xmlStr.Substring(pizza1);
+                            xmlStr = xmlStr.Substring(sourceStart);
                         }
                         // Each reply is appended after a newline, and importXML parses the joined
                         // text as one stream of <source> blocks.

@@ -1862,15 +1862,15 @@ namespace TormeNia.Main {
                                         if ((dbHuV.size() > 1) && MyDbUtil.isA1A2B1B2TOURECON(sourceWordData.getModule_code())) {
                                             dbHuV.insertElementAt(sourceWordData.hu_word, 0);
                                         }
-                                        bool sambi = false;
+                                        bool found = false;
                                         for (int k = 0; k < dbHuV.size(); k++) {
                                             string dbHu = (string)dbHuV.get(k);
                                             if (MyExtensions.equalsIgnoreCase(dbHu, hu)) {
-                                                sambi = true;
+                                                found = true;
                                                 break;
                                             }
                                         }
-                                        if (sambi) {
+                                        if (found) {
                                             ret.addUnique(dbEn);
                                         }
                                     }
