@@ -1817,7 +1817,7 @@ namespace TormeNia.Main {
                             for (int i = 0; i < searchNow.sourceDS.getRowCount(); i++) {
                                 MyWordData sourceWordData = searchNow.sourceDS.getWordData(i);
                                 sourceWordData.initTextWord();
-                                string dbEn = sourceWordData.br_word;
+                                string dbEn = sourceWordData.us_word;
 
                                 if (!MyExtensions.equalsIgnoreCase(dbEn, en)) {
                                     ret.addUnique(dbEn);
@@ -1862,15 +1862,15 @@ namespace TormeNia.Main {
                                         if ((dbHuV.size() > 1) && MyDbUtil.isA1A2B1B2TOURECON(sourceWordData.getModule_code())) {
                                             dbHuV.insertElementAt(sourceWordData.hu_word, 0);
                                         }
-                                        bool sambi = false;
+                                        bool found = false;
                                         for (int k = 0; k < dbHuV.size(); k++) {
                                             string dbHu = (string)dbHuV.get(k);
                                             if (MyExtensions.equalsIgnoreCase(dbHu, hu)) {
-                                                sambi = true;
+                                                found = true;
                                                 break;
                                             }
                                         }
-                                        if (sambi) {
+                                        if (found) {
                                             ret.addUnique(dbEn);
                                         }
                                     }
