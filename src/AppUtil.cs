@@ -65,7 +65,7 @@ public class AppUtil {
 		MyRegUtil.myReg.saveFileNameV = new MyVector();
 		MyRegUtil.myReg.saveFileNameV.add(MyDbUtil.getInstallTemp1_Path());
 		try {
-			File dir = new File(MyDbUtil.getInstallTemp2_Path());
+			File dir = new File(new File(MyDbUtil.getInstallTemp2_Path()).getDirectoryName());
 			dir.mkdir();
 		} catch (Exception) { }
 		MyRegUtil.myReg.saveFileNameV.add(MyDbUtil.getInstallTemp2_Path());
@@ -108,7 +108,7 @@ public class AppUtil {
             backgroundWorker.DoWork += new DoWorkEventHandler(delegate (object s, DoWorkEventArgs args) {
                 MyUtil.post(new Action(delegate ()
                 {
-                    System.Windows.Forms.Application.Exit();
+                    System.Windows.Application.Current.Shutdown();
                 }));
             });
 
@@ -178,9 +178,10 @@ public class AppUtil {
 			String lastInstallDate = sysDataDb.getProperty("INSTALL_LAST_DATETIME");
 			String lastInstallVersion = sysDataDb.getProperty("INSTALL_LAST_VERSION");
 
-			// Each migration runs when the last stored version is at or below its threshold, so an
-			// old install can run several in turn, oldest first.
-			if (!MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "6.6.0") <= 0) {
+			// Each migration runs after an upgrade, when the last stored version differs from "4.5.0"
+			// and is at or below its threshold, so an old install can run several in turn, oldest first.
+			bool upgraded = !MyExtensions.equals("4.5.0", lastInstallVersion);
+			if (upgraded && !MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "6.6.0") <= 0) {
                 // Download records with module dates outside 2010 to 2030 make both download
                 // tables be cleared.
                 String sql = "SELECT count(*) FROM download_detail WHERE module_date > '2030-01-01' OR module_date < '2010-01-01'";
@@ -199,7 +200,7 @@ public class AppUtil {
 			}
 
 			// Repeat-count settings are removed for every learn mode except the three listed.
-			if (!MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "7.5.0") <= 0) {
+			if (upgraded && !MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "7.5.0") <= 0) {
 				MyVector learnModeV = MyLearnProperties.getLearnModeV();
 				learnModeV.removeElement("LEARN");
 				learnModeV.removeElement("LEARNQUICK");
@@ -212,7 +213,7 @@ public class AppUtil {
 					sysDataDb.removeProperty(learnMode + "_REPEATHUEXAMPLECOUNT");
 				}
 			}
-			if (!MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "8.0.0") <= 0) {
+			if (upgraded && !MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "8.0.0") <= 0) {
 				// Category recalculation needs the word databases, so they are opened here if they
 				// are not open yet.
 				if (MyDbUtil.wlV == null || MyDbUtil.wlV.size() == 0) {
@@ -220,7 +221,7 @@ public class AppUtil {
 				}
 				MyLearnUtil.recalculateAllCategories(null, true);
 			}
-			if (!MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "8.6.0") <= 0) {
+			if (upgraded && !MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "8.6.0") <= 0) {
 				if (MyDbUtil.wlV == null || MyDbUtil.wlV.size() == 0) {
 					MyDbUtil.openDatabases();
 				}
@@ -236,7 +237,7 @@ public class AppUtil {
 				}
 				MyLearnUtil.recalculateAllCategories(MyLearnProperties.CUSTOM, true);
 			}
-			if (!MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "8.8.0") <= 0) {
+			if (upgraded && !MyUtilBase.isEmpty(lastInstallVersion) && MyUtilBase.compare(lastInstallVersion, "8.8.0") <= 0) {
 				if (MyDbUtil.wlV == null || MyDbUtil.wlV.size() == 0) {
 					MyDbUtil.openDatabases();
 				}

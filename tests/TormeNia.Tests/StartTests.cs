@@ -37,6 +37,17 @@ namespace TormeNia.Tests
         }
 
         [Fact]
+        public void aLaterStartOfTheSameVersionKeepsLearnSettingsAndTheRegistrationRecordFile()
+        {
+            TestProgram.start();
+            // What MyLearnPropertyPage saves for a check mode.
+            AppUtil.sysDataDb.setProperty("LEARNEXAMPLE_REPEATENWORDCOUNT", "2");
+            AppUtil.initSysProperties();
+            Assert.Equal("2", AppUtil.sysDataDb.getProperty("LEARNEXAMPLE_REPEATENWORDCOUNT"));
+            Assert.False(System.IO.Directory.Exists(MyDbUtil.getInstallTemp2_Path()));
+        }
+
+        [Fact]
         public void decreaseRegDaysCountsDownTrialDaysAndEndsAnExpiredLicence()
         {
             TestProgram.downloadModules();
