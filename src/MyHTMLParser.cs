@@ -113,9 +113,8 @@ namespace TormeNia.Main
                             {
                                 MyUtil.println("isTagName1   tempSb:" + tempSb);
                             }
-                            // A space or newline ends the tag name; attributes follow. Other
-                            // whitespace, such as tab or CR, becomes part of the name.
-                            if (ch == ' ' || ch == '\n')
+                            // A space, tab, CR or newline ends the tag name; attributes follow.
+                            if (ch == ' ' || ch == '\n' || ch == '\r' || ch == '\t')
                             {
                                 actElem.tagName = MyExtensions.toString(tempSb);
                                 tempSb.Length = 0;
@@ -363,7 +362,7 @@ namespace TormeNia.Main
                             }
                             else
                             {
-                                // Leading spaces after '=' are skipped because tempSb is still
+                                // Leading spaces after '=' are skipped while tempSb is still
                                 // empty; the first space after a non-empty unquoted value ends it.
                                 if (((ch == ' ' || ch == '\n') && MyExtensions.length(tempSb) != 0) || (ch == '/' && nextCh == '>'))
                                 {
@@ -406,7 +405,7 @@ namespace TormeNia.Main
                                     }
                                     elemV.add(actElem);
                                 }
-                                else
+                                else if (ch != ' ' && ch != '\n')
                                 {
                                     MyExtensions.append(tempSb, ch);
                                 }

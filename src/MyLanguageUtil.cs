@@ -151,13 +151,13 @@ namespace TormeNia.Main
 			return System.Globalization.CultureInfo.CurrentCulture.Name;
 		}
 		/// <summary>
-		/// The saved language is used only when the OS culture name is exactly "en". Names like
-		/// "en-US" are returned as the locale itself.
+		/// The saved language is used when the OS culture's language is English; otherwise the
+		/// culture's two-letter language, such as "de", is returned.
 		/// </summary>
 		public static string getMainLanguage()
 		{
 			string curLanguage = MyLanguageUtil.getCurLanguageCode();
-			string locale = MyLanguageUtil.getLocaleLanguage();
+			string locale = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
 			if ("en".equals(locale))
 				return curLanguage;
 			return locale;

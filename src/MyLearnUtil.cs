@@ -20,7 +20,7 @@ namespace TormeNia.Main {
                     } else if (learningDbFile.isSharewareModuleExt()) {
                         row = learningDbFile.getCategoryDetailRowID(word_code);
                         if (row != -1) {
-                            category_code = learningDbFile.englishCategoryDetailDS.getStringValueAt(row, "CATEGORY_CODE");
+                            category_code = learningDbFile.englishCategoryDetailIndexDS.getStringValueAt(row, "CATEGORY_CODE");
                             row = learningDbFile.getCategoryCodeRowID(category_code);
                             if (row != -1) {
                                 string is_free = learningDbFile.englishCategoryDS.getStringValueAt(row, "is_free");

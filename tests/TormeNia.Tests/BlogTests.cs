@@ -45,6 +45,25 @@ namespace TormeNia.Tests
             Assert.Equal("P", ((MyBlog)blog.myBlogV.get(1)).title);
         }
 
+        [Fact]
+        public void feedItemsInTheLanguageOfAGermanWindowsAreKept()
+        {
+            TestProgram.start();
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                MyDownloadBlog blog = MyDownloadBlog.getDefSite();
+                blog.importXML("<source><blog><code>de</code><condition lang=\"de\"/></blog><blog><code>ru</code><condition lang=\"ru\"/></blog></source>");
+                Assert.Equal(1, blog.myBlogV.size());
+                Assert.Equal("de", ((MyBlog)blog.myBlogV.get(0)).code);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         // The popup that MyBlogCheckThread chooses (MyUtil.post → msgInfo) is left to the running program:
         // with every item read it gets no further than hiding expired items.
         [Fact]

@@ -115,6 +115,17 @@ namespace TormeNia.Tests
         }
 
         [Fact]
+        public void replyWithABlankAfterTheEqualsSignAndALineBreakAfterATagNameKeepsItsValues()
+        {
+            TestProgram.start();
+            MyRegWeb regWeb = new MyRegWeb("", "", "");
+            regWeb.importXML("<email email= \"ann@example.com\" fullname=\"Ann\"/>\r\n"
+                + "<productnumber\r\n productnumber=\"PCENDEB1-12A-34B-56C\" reglevel=\"1\">\r\n</productnumber>\r\n", true);
+            Assert.Equal("ann@example.com", regWeb.emailObject.email);
+            Assert.NotNull(regWeb.getProductNumber("PCENDEB1-12A-34B-56C"));
+        }
+
+        [Fact]
         public void repliesAndLicenceRecordsAreParsedIntoTheirValues()
         {
             TestProgram.start();
