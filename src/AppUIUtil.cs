@@ -276,8 +276,8 @@ class AppUIUtil
         }
     }
     /// <summary>
-    /// Cancel on the file download dialog runs okRunnable, but No only closes it, so the module is
-    /// not opened.
+    /// Cancel on the file download dialog runs okRunnable; No, raised when the download fails or is
+    /// stopped, closes it and runs errorRunnable, so the module is not opened.
     /// </summary>
     private static void startDownloadFileRefreshDialog(Action okRunnable, Action errorRunnable, MyDownloadSite curSite,
         string module_code)
@@ -297,6 +297,10 @@ class AppUIUtil
         refreshDialog.No += () =>
         {
             refreshDialog.Close();
+            if (errorRunnable != null)
+            {
+                errorRunnable();
+            }
         };
         refreshDialog.Show();
         refreshDialogObject.DoJob();

@@ -210,7 +210,7 @@ namespace TormeNia.Main
                     if (wordDb != null)
                     {
                         word_count = wordDb.englishWordDS.getRowCount();
-                        word_countLearnt = AppUtil.sysDataDb.getLearnCategoryDetailCount(module_code, null, null);
+                        word_countLearnt = AppUtil.sysDataDb.getLearnKnownOrCheckedWordCount(module_code, null, null);
                     }
 
                     // modulepicture

@@ -69,6 +69,7 @@ namespace TormeNia.Main
             MySlidingPanel.showHidePanel(MenuBackground);
             if (MyMenubar.IsPausedPlaying)
             {
+                MyMenubar.IsPausedPlaying = false;
                 if (myPlayMp3 != null && myPlayMp3.isPausedPlaying)
                 {
                     myPlayMp3.startPausedPlay();
@@ -243,10 +244,11 @@ namespace TormeNia.Main
             }
             this.MyMenubar.Title.Content = this.curTitle;
             // The container is rebuilt only when one of the pairs is reversed. This puts the
-            // second language's block first.
+            // second language's block first, after the image panel.
             if (!this.enhuWordMode || !this.enhuExampleMode)
             {
                 this.containerLinearLayout.Children.Clear();
+                this.containerLinearLayout.Children.Add(this.imageLinearLayout);
                 MyVector containerLayoutsVector = new MyVector();
                 if (this.enhuWordMode)
                 {
@@ -415,6 +417,7 @@ namespace TormeNia.Main
                 if (!this.enhuWordMode || !this.enhuExampleMode)
                 {
                     this.containerLinearLayout.Children.Clear();
+                    this.containerLinearLayout.Children.Add(this.imageLinearLayout);
                     MyVector containerLayoutsVector = new MyVector();
                     if (this.enhuWordMode)
                     {
@@ -2344,12 +2347,11 @@ namespace TormeNia.Main
                         {
                             openationV.add("US_SPEAK:" + myWordData.us_word);
                         }
-                        // The second recording is appended to the end of the main queue, not added
-                        // to the repeated front sequence.
+                        // The second recording is added to the front sequence in its first round only.
                         if (i == 1 && myWordData.br_word_mp3 != null)
                         {
-                            myPlayMp3.playOperationV.Add("WAIT:500");
-                            myPlayMp3.playOperationV.Add(myWordData.br_word_mp3);
+                            openationV.Add("WAIT:500");
+                            openationV.Add(myWordData.br_word_mp3);
                         }
                     }
                     else
@@ -2364,8 +2366,8 @@ namespace TormeNia.Main
                         }
                         if (i == 1 && myWordData.br_word_mp3 != null)
                         {
-                            myPlayMp3.playOperationV.Add("WAIT:500");
-                            myPlayMp3.playOperationV.Add(myWordData.br_word_mp3);
+                            openationV.Add("WAIT:500");
+                            openationV.Add(myWordData.br_word_mp3);
                         }
 
                         openationV.Add("WAIT:500");

@@ -543,10 +543,15 @@ namespace TormeNia.Main
             }
     
             // An empty code is filled from the loaded word before the availability and category
-            // lookups below, which key on CurrentWordCode.
+            // lookups below, which key on CurrentWordCode; a missing row (-1) is filled for the
+            // read buttons.
             if (MyUtilBase.isEmpty(CurrentWordCode))
             {
                 CurrentWordCode = word.word_code;
+            }
+            if (CurrentIndex == -1)
+            {
+                CurrentIndex = word.rowID;
             }
             if (!MyLearnUtil.isWordAvailable(CurrentWordCode))
             {
