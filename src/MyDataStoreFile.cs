@@ -424,8 +424,6 @@ namespace TormeNia.Main
         {
             WriteConvert wc = new WriteConvert(v, this);
             wc.step1();
-            if (wc.vInMemoryNow != null)
-                globals.inMemoryV.addElement(wc.vInMemoryNow);
             if (helyellenorzes && nRow != -1)
             {
                 // On an in-place update, the old record's stored length is read first. A longer
@@ -446,6 +444,10 @@ namespace TormeNia.Main
                 pointerV_addElement(rPointerFile, wc.pointerV);
             else
                 pointerV_setElementAt(rPointerFile, wc.pointerV, nRow);
+            // The in-memory values are listed only now, because pointerV_setElementAt drops the
+            // entry at the row's old offset, which a write in place keeps.
+            if (wc.vInMemoryNow != null)
+                globals.inMemoryV.addElement(wc.vInMemoryNow);
             // The record is written only after its pointer is recorded, at the position taken by
             // getDataFilePointer.
             rDataFile.Write(wc.bfullrec, 0, wc.bfullrec.Length);
@@ -1155,11 +1157,12 @@ namespace TormeNia.Main
             else
             {
                 // In file mode, deleting a row shifts every later pointer down by one row. This
-                // costs time linear in the remaining rows.
+                // costs time linear in the remaining rows. The moved rows keep their in-memory
+                // values.
                 for (int i = row + 1; i < globals.dataPointersInFileCount; i++)
                 {
                     MyVector v = pointerV_ElementAt(rPointerFile, i);
-                    pointerV_setElementAt(rPointerFile, v, i - 1);
+                    writeDataPointer(rPointerFile, v, i - 1);
                 }
                 globals.dataPointersInFileCount--;
             }
@@ -1563,7 +1566,7 @@ namespace TormeNia.Main
                 for (int i = row + 1; i < globals.filteredDataRowPointersInFileCount; i++)
                 {
                     MyVector v = filteredPointerV_ElementAt(rFilteredPointerFile, i);
-                    filteredPointerV_setElementAt(rFilteredPointerFile, v, i - 1);
+                    writeFilteredDataRowPointer(rFilteredPointerFile, v, i - 1);
                 }
                 globals.filteredDataRowPointersInFileCount--;
             }
@@ -1915,7 +1918,9 @@ namespace TormeNia.Main
                 {
                     try
                     {
-                        curWriter.rWriterFilteredDataRowPointerFile.SetLength(0);
+                        // A filtered view still held in memory has no file to cut.
+                        if (curWriter.rWriterFilteredDataRowPointerFile != null)
+                            curWriter.rWriterFilteredDataRowPointerFile.SetLength(0);
                     }
                     catch (System.IO.IOException e)
                     {
@@ -1958,9 +1963,18 @@ namespace TormeNia.Main
             mergeRWriterDataFile.SetLength(0);
             int seged;
             byte[] bar;
-            // Pointers must be in the pointer file, because the header records the pointer file's
-            // length and the copy loop reads from it.
+            // Pointers must be in the pointer file, because the copy loops read them from it.
             dataPointerToFile();
+            // The rows are copied back to back, without the bytes that removed or rewritten rows
+            // left in the data file, so their new offsets and the data length are counted first.
+            MyVector mergedDataPointerV = new MyVector();
+            long mergedDataLength = 0;
+            for (int i = 0; i < getRowCount(); i++)
+            {
+                mergedDataPointerV.Add(mergedDataLength);
+                seekDataRow(curWriter.rWriterDataFile, curWriter.rWriterDataPointerFile, i);
+                mergedDataLength += 4 + readRowLength(curWriter.rWriterDataFile, false);
+            }
 
             //file format: SU + 1 + header vectors + N * (record length and record) + N * data pointer
             mergeRWriterDataFile.Write(BitConverter.GetBytes('S'), 0, 1);//magic 2 bytes
@@ -1996,8 +2010,8 @@ namespace TormeNia.Main
             smallVector.Add(globals.dataPointerRowLengthInBytes);
             // These lengths let the loader work out where the pointer block and the next merged
             // store begin.
-            smallVector.Add(curWriter.rWriterDataFile.Length);
-            smallVector.Add(curWriter.rWriterDataPointerFile.Length);
+            smallVector.Add(mergedDataLength);
+            smallVector.Add((long)getRowCount() * globals.dataPointerRowLengthInBytes);
             bigVector.Add(smallVector);
 
             smallVector = new MyVector();
@@ -2049,6 +2063,7 @@ namespace TormeNia.Main
             {
                 int nRow = i;
                 MyVector v = readDataPointer(curWriter.rWriterDataPointerFile, nRow);
+                v.setElementAt(mergedDataPointerV[nRow], 0);
                 writeDataPointer(mergeRWriterDataFile, v);
             }
             //close output file
@@ -2080,8 +2095,10 @@ namespace TormeNia.Main
                 // The files are joined pairwise through temporary files, and the last step writes
                 // to outputDataFileName.
                 fileCopy(dataFileName, mergeDataFileName, temporaryDataFileName);
-                // Each intermediate result is deleted after use, including the first input file.
-                new FileInfo(dataFileName).Delete();
+                // Each intermediate result is deleted after use. The input files are left to
+                // deleteAll.
+                if (i > 1)
+                    new FileInfo(dataFileName).Delete();
                 dataFileName = temporaryDataFileName;
             }
             if (deleteAll)

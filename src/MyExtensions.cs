@@ -199,7 +199,8 @@ namespace TormeNia.Main
         }
 
         public static StringBuilder setLength(this StringBuilder source, int value){
-            return source.Clear();
+            source.Length = value;
+            return source;
         }
 
         public static void add<T>(this List<T> source, T value){
@@ -217,7 +218,8 @@ namespace TormeNia.Main
         }
         public static int size(this ArrayList source){return source.Count;}
         public static void ensureCapacity(this ArrayList source, int capacity){
-            source.Capacity = capacity;
+            if (capacity > source.Capacity)
+                source.Capacity = capacity;
         }
 
         public static void add(this MyHashMap<object, object> source, object key, object value){

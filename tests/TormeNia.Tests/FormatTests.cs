@@ -115,6 +115,64 @@ namespace TormeNia.Tests
         }
 
         [Fact]
+        public void rowsOfAStoreInItsDataFileKeepTheirValuesThroughEditsMergeAndJoining()
+        {
+            TestProgram.start();
+            object[] tags = { new object(), new object(), new object() };
+            MyDataStore ds = new MyDataStore();
+            ds.addColumn("WORD", typeof(string));
+            ds.addColumn("TAG", typeof(object));
+            for (int i = 0; i < 3; i++)
+            {
+                MyVector row = new MyVector();
+                row.add("w" + i);
+                row.add(i == 0 ? null : tags[i]);
+                ds.addRow(row);
+            }
+            ds.dataStoreToFile(1);
+            // A value kept in memory, written in place over a row that had none.
+            ds.setValueAt(tags[0], 0, "TAG");
+            Assert.Same(tags[0], ds.getValueAt(0, "TAG"));
+            // With the pointers in their file, the rows after a removed one keep their values.
+            ds.dataStoreFile.dataPointerToFile();
+            ds.removeRow(0);
+            Assert.Same(tags[1], ds.getValueAt(0, "TAG"));
+            Assert.Same(tags[2], ds.getValueAt(1, "TAG"));
+
+            // A longer value moves its row to the end of the data file; merge copies the rows back to back.
+            ds.setValueAt("a longer word", 0, "WORD");
+            string merged = MyDataStoreBase.getUniqueFileName("merged");
+            ds.merge(merged);
+            string twice = MyDataStoreBase.getUniqueFileName("twice");
+            MyDataStoreFile.fileCopy(merged, merged, twice);
+            MyDataStore first = new MyDataStore();
+            first.loadMergedDb(null, twice, 0);
+            MyDataStore loaded = new MyDataStore();
+            loaded.loadMergedDb(first.dataStoreFile.curWriter, twice, first.dataStoreFile.globals.nextMergedFileOffset);
+            Assert.Equal(-1, loaded.dataStoreFile.globals.nextMergedFileOffset);
+            Assert.Equal(2, loaded.getRowCount());
+            Assert.Equal("a longer word", loaded.getStringValueAt(0, "WORD"));
+            Assert.Equal("w2", loaded.getStringValueAt(1, "WORD"));
+            // A filtered view held in memory is emptied.
+            Assert.True(loaded.dataStoreFile.setFilter("", "WORD = 'w2'", false));
+            Assert.True(loaded.dataStoreFile.removeAllRows());
+            Assert.Equal(0, loaded.getRowCount());
+            loaded.dataStoreFile.close();
+
+            // Joining files keeps the inputs unless all are to be deleted.
+            MyVector parts = new MyVector();
+            for (int i = 0; i < 3; i++)
+            {
+                parts.add(MyDataStoreBase.getUniqueFileName("part"));
+                System.IO.File.WriteAllText((string)parts[i], "p" + i);
+            }
+            string joined = MyDataStoreBase.getUniqueFileName("joined");
+            MyDataStoreFile.fileCopy(parts, joined, false);
+            Assert.Equal("p0p1p2", System.IO.File.ReadAllText(joined));
+            Assert.True(System.IO.File.Exists((string)parts[0]));
+        }
+
+        [Fact]
         public void replyWithABlankAfterTheEqualsSignAndALineBreakAfterATagNameKeepsItsValues()
         {
             TestProgram.start();
